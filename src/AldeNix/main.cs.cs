@@ -1,0 +1,1261 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using BrisaVo;
+using ZalviNo;
+using IWshRuntimeLibrary;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace AldeNix
+{
+	public class MainForm : Form
+	{
+		[DllImport("kernel32.dll")]
+		public static extern bool AllocConsole();
+
+		[DllImport("kernel32.dll")]
+		private static extern bool FreeConsole();
+
+		public MainForm()
+		{
+			RalvilorLogger.ClearLog();
+			AllocConsole();
+			this.appDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + GameConfig.company + GameConfig.gameCode;
+			this.tempDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Temp";
+			this.InitializeComponent();
+			this.installPath.Text = this.appDirectory;
+			this.label1.Text = Localization.Text("file_size");
+			this.label4.Text = Localization.Text("downloading");
+			// 初始化语言按钮文本
+			this.UpdateLanguageButtonText();
+			// 订阅语言变化事件
+			GameConfig.LanguageChanged += OnLanguageChanged;
+			this.label5.Text = Localization.Text("speed");
+			this.browseButton.Text = Localization.Text("browse");
+			this.startDownloadButton.Text = Localization.Text("start_download");
+			this.startGameButton.Text = Localization.Text("start_game");
+			this.startGameButton.Hide();
+			this.label6.Hide();
+			if (GameConfig.debug)
+			{
+				this.languageButton.Show();
+			}
+			else
+			{
+				this.languageButton.Hide();
+			}
+			this.Text = Localization.Text("page_title");
+			string installerVersion = GameConfig.installerVersion;
+			this.versionLabel.Text = "v" + installerVersion;
+			this.versionLabel.BringToFront();
+			FreeConsole();
+		}
+
+		private void Form1_Load(object sender, EventArgs e)
+		{
+		}
+
+		private void Form1_Closing(object sender, CancelEventArgs e)
+		{
+			// 移除语言变化事件订阅
+			GameConfig.LanguageChanged -= OnLanguageChanged;
+			if (this.downloadFileStream != null)
+			{
+				this.downloadFileStream.Close();
+			}
+			Process.GetCurrentProcess().Kill();
+		}
+
+		private void browseButton_Click(object sender, EventArgs e)
+		{
+			this.appDirectory = this.installPath.Text;
+			this.tempDirectory = this.appDirectory;
+			if (this.folderBrowserDialog.ShowDialog() == DialogResult.OK)
+			{
+				string text = this.folderBrowserDialog.SelectedPath;
+				string text2 = Path.GetDirectoryName(text);
+				if (text2 == null || !text2.Equals(GameConfig.company + GameConfig.gameCode))
+				{
+					text = text + "\\" + GameConfig.company + GameConfig.gameCode;
+				}
+				if (!this.ValidateInstallPath(text))
+				{
+					return;
+				}
+				this.appDirectory = text;
+				this.tempDirectory = this.appDirectory;
+				this.installPath.Text = this.appDirectory;
+			}
+		}
+
+		private bool ValidateInstallPath(string path)
+		{
+			char[] array = new char[]
+			{
+				'+', '%', '#', '@', '!', '`', '~', '$', '^', '=',
+				'{', '}', '[', ']', '|', ';', '\'', '"', '<', '>', ','
+			};
+			if (path.Length > 150)
+			{
+				MessageBox.Show(Localization.Text("path_invalid"), Localization.Text("path_error_title"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return false;
+			}
+			foreach (char c in array)
+			{
+				if (path.Contains(c.ToString()))
+				{
+					MessageBox.Show(Localization.Text("path_invalid"), Localization.Text("path_error_title"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					return false;
+				}
+			}
+			return true;
+		}
+
+		private void startDownloadButton_Click(object sender, EventArgs e)
+		{
+			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+			string text = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
+			if (Directory.Exists(text))
+			{
+				Directory.Delete(text, true);
+			}
+			Directory.CreateDirectory(text);
+			FileStream fileStream = new FileStream(text + "\\" + GameConfig.company + GameConfig.gameCode + "Path.txt", FileMode.Create, FileAccess.Write);
+			StreamWriter streamWriter = new StreamWriter(fileStream);
+			streamWriter.Write(this.appDirectory);
+			streamWriter.Flush();
+			streamWriter.Close();
+			fileStream.Close();
+			this.progress.Show();
+			this.label1.Show();
+			this.label2.Show();
+			this.label3.Show();
+			this.label4.Show();
+			this.label5.Show();
+			this.label6.Text = Localization.Text("extract_tips");
+			this.label6.Show();
+			this.browseButton.Enabled = false;
+			this.startDownloadButton.Enabled = false;
+			if (!Directory.Exists(this.appDirectory))
+			{
+				Directory.CreateDirectory(this.appDirectory);
+			}
+			string a = this.ReadGameVersion();
+			if (!this.gameVersion.Equals(a) && !a.Equals(""))
+			{
+				MessageBox.Show(Localization.Text("sure_kill_game"));
+			}
+			this.DownloadFile(this.exeDownloadUrl, this.tempDirectory + "\\" + GameConfig.company + GameConfig.gameCode + ".zip", this.progress, this.label1, this.label2, this.label3);
+		}
+
+		private void startGameButton_Click(object sender, EventArgs e)
+		{
+			try
+			{
+				string appExePath = this.FindAppExe(this.appDirectory);
+				if (appExePath == null)
+				{
+					MessageBox.Show(Localization.Text("start_game_fail"));
+				}
+				else
+				{
+					// 检查是否是Google Play渠道
+					if (GameConfig.pcchannel == InstallChannel.googlepc)
+					{
+						// 通过deeplink启动游戏
+						this.LaunchGooglePlayDeeplink();
+					}
+					else
+					{
+						// 直接启动exe文件，支持传递命令行参数
+						this.LaunchGameDirectly(appExePath);
+					}
+					Application.Exit();
+				}
+			}
+			catch (Exception ex)
+			{
+				RalvilorLogger.LogException("启动游戏失败", ex);
+				MessageBox.Show(Localization.Text("start_game_fail"));
+			}
+		}
+
+		public void RequestConfig(bool redownload)
+		{
+			string text = "zh-TW";
+			switch (GameConfig.language)
+			{
+				case Language.CN:
+					text = "zh-CN";
+					break;
+				case Language.KR:
+					text = "ko-KR";
+					break;
+				case Language.EN:
+					text = "en-US";
+					break;
+			}
+			string text2 = "";
+			switch (GameConfig.pcchannel)
+			{
+				case InstallChannel.pc:
+					text2 = "pcInstaller";
+					break;
+				case InstallChannel.googlepc:
+					text2 = "GooglePCInstaller";
+					break;
+			}
+			string text3 = "getAppInfo?keyNames=" + text2 + "&gameCode=" + GameConfig.gameCode;
+			switch (GameConfig.region)
+			{
+				case InstallRegion.tw:
+					text3 = string.Concat(new string[]
+					{
+						"https://config-tw.example/",
+						text3,
+						"&language=",
+						text
+					});
+					break;
+				case InstallRegion.ae:
+					text3 = string.Concat(new string[]
+					{
+						"https://config-ae.example/",
+						text3,
+						"&language=",
+						text
+					});
+					break;
+				case InstallRegion.kr:
+					text3 = string.Concat(new string[]
+					{
+						"https://config-kr.example/",
+						text3,
+						"&language=",
+						text
+					});
+					break;
+				case InstallRegion.cn:
+					text3 = string.Concat(new string[]
+					{
+						"https://config-cn.example/",
+						text3,
+						"&language=",
+						text
+					});
+					break;
+				case InstallRegion.gl:
+					text3 = "https://config-gl.example/" + text3 + "&language=en-US";
+					break;
+			}
+			ServicePointManager.SecurityProtocol = (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
+			HttpWebRequest httpWebRequest = WebRequest.Create(text3) as HttpWebRequest;
+			httpWebRequest.Method = "GET";
+			HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
+			Stream responseStream = httpWebResponse.GetResponseStream();
+			StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8);
+			string json = streamReader.ReadToEnd();
+			try
+			{
+				JObject jobject = JObject.Parse(json);
+				if (!jobject.ContainsKey("code"))
+				{
+					// 配置获取失败，静默退出
+				}
+				else
+				{
+					string b = jobject["code"].ToString();
+					if (b.Equals("e1000"))
+					{
+						JObject jobject2 = JObject.Parse(jobject["data"].ToString());
+
+						JObject jobject3 = null;
+						if (jobject2.ContainsKey("pcInstaller"))
+						{
+							jobject3 = JObject.Parse(jobject2["pcInstaller"].ToString());
+						}
+						else if (jobject2.ContainsKey("GooglePCInstaller"))
+						{
+							jobject3 = JObject.Parse(jobject2["GooglePCInstaller"].ToString());
+						}
+						this.backgroundImageUrl = jobject3["backgroundImageUrl"].ToString();
+						this.backgroundBox.ImageLocation = this.backgroundImageUrl;
+						this.exeDownloadUrl = jobject3["gameZipUrl"].ToString();
+						this.gameVersion = jobject3["gameVersion"].ToString();
+						this.exeFileName = jobject3["exeFileName"].ToString();
+						GameConfig.SetExeFileName(this.exeFileName);
+						string a = jobject3["textColorType"].ToString();
+						bool flag = (bool)jobject3["isCustomInstallPath"];
+						if (a.Equals("light"))
+						{
+							this.label1.ForeColor = Color.LightGray;
+							this.label2.ForeColor = Color.LightGray;
+							this.label3.ForeColor = Color.LightGray;
+							this.label4.ForeColor = Color.LightGray;
+							this.label5.ForeColor = Color.LightGray;
+							this.label6.ForeColor = Color.LightGray;
+						}
+						if (!flag)
+						{
+							this.installPath.Hide();
+							this.browseButton.Hide();
+							this.startDownloadButton.Hide();
+							if (redownload)
+							{
+								string a2 = this.ReadGameVersion();
+								if (Directory.Exists(this.appDirectory))
+								{
+									string text4 = this.FindAppExe(this.appDirectory);
+									if (text4 != null && this.gameVersion.Equals(a2))
+									{
+										this.progress.Hide();
+										this.label1.Hide();
+										this.label2.Hide();
+										this.label3.Hide();
+										this.label4.Hide();
+										this.label5.Hide();
+										this.startGameButton.Show();
+										this.startGameButton.Enabled = true;
+										this.startGameButton.Text = Localization.Text("start_game");
+										return;
+									}
+								}
+								if (!this.gameVersion.Equals(a2) && !a2.Equals(""))
+								{
+									MessageBox.Show(Localization.Text("sure_kill_game"));
+								}
+								this.DownloadFile(this.exeDownloadUrl, this.tempDirectory + "\\" + GameConfig.company + GameConfig.gameCode + ".zip", this.progress, this.label1, this.label2, this.label3);
+							}
+						}
+						else
+						{
+							this.progress.Hide();
+							this.label1.Hide();
+							this.label2.Hide();
+							this.label3.Hide();
+							this.label4.Hide();
+							this.label5.Hide();
+							string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+							string text5 = string.Concat(new string[]
+							{
+						folderPath,
+						"\\",
+						GameConfig.company,
+						GameConfig.gameCode,
+						"\\",
+						GameConfig.company,
+						GameConfig.gameCode,
+						"Path.txt"
+							});
+							if (File.Exists(text5))
+							{
+								FileStream fileStream = new FileStream(text5, FileMode.Open, FileAccess.Read);
+								StreamReader streamReader2 = new StreamReader(fileStream);
+								string text6 = streamReader2.ReadToEnd();
+								streamReader2.Close();
+								fileStream.Close();
+								if (!text6.Equals(this.appDirectory))
+								{
+									this.appDirectory = text6;
+									this.tempDirectory = text6;
+									this.installPath.Text = this.appDirectory;
+								}
+								string text7 = this.FindAppExe(text6);
+								string a3 = this.ReadGameVersion();
+								if (text7 != null && this.gameVersion.Equals(a3))
+								{
+									this.installPath.Hide();
+									this.browseButton.Hide();
+									this.startDownloadButton.Hide();
+									this.startGameButton.Show();
+									this.startGameButton.Enabled = true;
+									this.startGameButton.Text = Localization.Text("start_game");
+								}
+								if (!this.gameVersion.Equals(a3))
+								{
+									this.startDownloadButton.Text = Localization.Text("start_update");
+								}
+							}
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(Localization.Text("init_fail"));
+				RalvilorLogger.LogException("获取配置文件失败，", ex);
+			}
+		}
+
+		public void DownloadFile(string URL, string filename, ProgressBar prog, Label totalSize, Label currentPercent, Label downloadSpeed)
+		{
+			long num = 0L;
+			FileStream fileStream;
+			if (File.Exists(filename))
+			{
+				fileStream = File.OpenWrite(filename);
+				num = fileStream.Length;
+				fileStream.Seek(num, SeekOrigin.Current);
+			}
+			else
+			{
+				fileStream = new FileStream(filename, FileMode.Create);
+				num = 0L;
+			}
+			this.downloadFileStream = fileStream;
+			float num2 = 0f;
+			long num3 = 0L;
+			try
+			{
+				RalvilorLogger.Log("开始下载文件: " + URL, "INFO");
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
+				if (num > 0L)
+				{
+					httpWebRequest.AddRange(num - 1L);
+					RalvilorLogger.Log("启用断点续传，从位置: " + num.ToString(), "INFO");
+				}
+				HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+				bool flag = this.IsAcceptRanges(httpWebResponse);
+				RalvilorLogger.Log("文件支持断点续传: " + flag, "INFO");
+				if (httpWebResponse.ContentLength == 1L)
+				{
+					fileStream.Close();
+					this.downloadFileStream = null;
+				}
+				else
+				{
+					httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
+					httpWebRequest.AddRange(num);
+					FileInfo fileInfo = new FileInfo(filename);
+					num3 = fileInfo.Length;
+					httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+					long num4 = httpWebResponse.ContentLength + num3;
+					if (prog != null)
+					{
+						prog.Maximum = (int)(num4 / 1000L);
+					}
+					totalSize.Text = Localization.Text("file_size") + " " + ((int)(num4 / 1024L / 1024L)).ToString() + "MB";
+					Stream responseStream = httpWebResponse.GetResponseStream();
+					byte[] array = new byte[1024];
+					int num5 = responseStream.Read(array, 0, array.Length);
+					long num6 = (long)num5;
+					TimeSpan timeSpan = new TimeSpan(DateTime.Now.Ticks);
+					int num7 = 0;
+					while (num5 > 0)
+					{
+						num3 = (long)num5 + num3;
+						Application.DoEvents();
+						fileStream.Write(array, 0, num5);
+						if (prog != null)
+						{
+							prog.Value = (int)(num3 / 1000L);
+						}
+						num5 = responseStream.Read(array, 0, array.Length);
+						num6 += (long)num5;
+						num2 = (float)((double)num3 / (double)num4) * 100f;
+						currentPercent.Text = num2.ToString("f2") + "%";
+						TimeSpan timeSpan2 = new TimeSpan(DateTime.Now.Ticks);
+						TimeSpan timeSpan3 = timeSpan2.Subtract(timeSpan).Duration();
+						if (timeSpan3.TotalSeconds >= 1.0)
+						{
+							num7++;
+							timeSpan = timeSpan2;
+							downloadSpeed.Text = ((double)(num6 / 1024.0 / 1024.0 / num7)).ToString("f2") + " M/s";
+						}
+						Application.DoEvents();
+					}
+					fileStream.Close();
+					responseStream.Close();
+					this.downloadFileStream = null;
+				}
+			}
+			catch (Exception ex)
+			{
+				fileStream.Close();
+				this.downloadFileStream = null;
+				RalvilorLogger.LogException("文件下载失败，", ex);
+				MessageBox.Show(Localization.Text("download_fail"));
+				this.startDownloadButton.Show();
+				this.startDownloadButton.Enabled = true;
+				prog.Hide();
+				totalSize.Hide();
+				this.label2.Hide();
+				this.label4.Hide();
+				this.label5.Hide();
+				downloadSpeed.Hide();
+				return;
+			}
+			this.label4.Text = Localization.Text("download_finish");
+			this.startGameButton.Text = Localization.Text("extracting");
+			this.startGameButton.Show();
+			this.startGameButton.Enabled = false;
+			this.label2.Text = "100%";
+			prog.Maximum = 100;
+			prog.Value = 100;
+			this.label6.Hide();
+			this.ExtractFile(filename, this.appDirectory);
+		}
+
+		public void ExtractFile(string tempZipPath, string roamingAppDirectory)
+		{
+			try
+			{
+				RalvilorLogger.Log("开始解压文件: " + tempZipPath, "INFO");
+				
+				// 确保目标目录存在
+				if (!Directory.Exists(roamingAppDirectory))
+				{
+					Directory.CreateDirectory(roamingAppDirectory);
+					RalvilorLogger.Log("创建解压目标目录: " + roamingAppDirectory, "INFO");
+				}
+				
+				if (tempZipPath == null)
+				{
+					RalvilorLogger.Log("解压失败：压缩包路径为空", "ERROR");
+					MessageBox.Show(Localization.Text("extract_fail"));
+					this.startGameButton.Hide();
+					this.startDownloadButton.Show();
+					return;
+				}
+				
+				// 清理旧文件
+				string text = GameConfig.company + GameConfig.gameCode + ".zip";
+				string b2 = GameConfig.company + GameConfig.gameCode + "Version.txt";
+				string b3 = GameConfig.company + GameConfig.gameCode + "Path.txt";
+				DirectoryInfo directoryInfo = new DirectoryInfo(roamingAppDirectory);
+				foreach (FileInfo fileInfo in directoryInfo.GetFiles())
+				{
+					if (!fileInfo.Name.Equals(text) && !fileInfo.Name.Equals(b2) && !fileInfo.Name.Equals(b3))
+					{
+						File.Delete(fileInfo.FullName);
+						RalvilorLogger.Log("删除旧文件: " + fileInfo.FullName, "INFO");
+					}
+				}
+				foreach (DirectoryInfo directoryInfo2 in directoryInfo.GetDirectories())
+				{
+					Directory.Delete(directoryInfo2.FullName, true);
+					RalvilorLogger.Log("删除旧目录: " + directoryInfo2.FullName, "INFO");
+				}
+				
+				// 更新UI状态
+				this.label4.Text = Localization.Text("extracting");
+				this.label2.Text = "0%";
+				this.progress.Value = 0;
+				this.label1.Hide();
+				this.label3.Hide();
+				this.label5.Hide();
+				
+				// 使用 System.IO.Compression.ZipArchive 进行解压，实现异步操作和进度显示
+				Task.Run(() =>
+				{
+					try
+					{
+						RalvilorLogger.Log("开始异步解压操作，带进度显示...", "INFO");
+						using (ZipArchive archive = ZipFile.OpenRead(tempZipPath))
+						{
+							int totalEntries = archive.Entries.Count;
+							int extractedEntries = 0;
+							
+							RalvilorLogger.Log($"ZIP文件包含 {totalEntries} 个条目", "INFO");
+							
+							string baseFullPath = Path.GetFullPath(roamingAppDirectory);
+							string basePrefix = baseFullPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? baseFullPath : baseFullPath + Path.DirectorySeparatorChar;
+							
+							foreach (ZipArchiveEntry entry in archive.Entries)
+							{
+								extractedEntries++;
+								
+								// 更新进度
+								float currentPercent = ((float)extractedEntries / (float)totalEntries) * 100;
+								this.Invoke(new Action(() =>
+								{
+									this.progress.Value = (int)currentPercent;
+									this.label2.Text = currentPercent.ToString("f2") + "%";
+								}));
+								
+								// 提取文件或创建目录
+								string destinationPath = Path.GetFullPath(Path.Combine(baseFullPath, entry.FullName));
+								if (!destinationPath.StartsWith(basePrefix, StringComparison.OrdinalIgnoreCase)
+									&& !destinationPath.TrimEnd(Path.DirectorySeparatorChar).Equals(baseFullPath.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+								{
+									throw new IOException("Zip entry is outside the target directory: " + entry.FullName);
+								}
+								
+								if (string.IsNullOrEmpty(entry.Name))
+								{
+									// 这是一个目录条目
+									Directory.CreateDirectory(destinationPath);
+								}
+								else
+								{
+									// 确保父目录存在
+									string parentDir = Path.GetDirectoryName(destinationPath);
+									if (!string.IsNullOrEmpty(parentDir))
+									{
+										Directory.CreateDirectory(parentDir);
+									}
+									
+									// 提取文件
+									entry.ExtractToFile(destinationPath, true);
+								}
+							}
+						}
+						
+						// 解压完成，更新UI
+						this.Invoke(new Action(() =>
+						{
+							this.progress.Value = 100;
+							this.label2.Text = "100%";
+							this.label4.Text = Localization.Text("extract_finish");
+							this.startGameButton.Enabled = true;
+							this.startGameButton.Text = Localization.Text("start_game");
+							string appExePath = this.FindAppExe(roamingAppDirectory);
+							if (appExePath == null)
+							{
+								RalvilorLogger.Log("解压失败：未找到可执行文件", "ERROR");
+								MessageBox.Show(Localization.Text("extract_fail"));
+							}
+							else
+							{
+								RalvilorLogger.Log("解压成功，找到可执行文件: " + appExePath, "INFO");
+								
+								// 检查是否是Google Play渠道
+								if (GameConfig.pcchannel == InstallChannel.googlepc)
+								{
+									RalvilorLogger.Log("Google Play 渠道，创建 deeplink 快捷方式", "INFO");
+									this.CreateGooglePlayShortcut(Path.GetFileNameWithoutExtension(this.exeFileName));
+								}
+								else
+								{
+									RalvilorLogger.Log("非 Google Play 渠道，创建普通快捷方式", "INFO");
+									this.CreateDesktopShortcut(Path.GetFileNameWithoutExtension(this.exeFileName), appExePath);
+								}
+								
+								this.WriteGclid(appExePath);
+								this.WriteGameVersion(this.gameVersion);
+								RalvilorLogger.Log("版本号缓存成功: " + this.gameVersion, "INFO");
+								
+								// 生成卸载程序
+								string uninstallerPath = UninstallGenerator.GenerateUninstaller(roamingAppDirectory, this.gameVersion);
+								if (uninstallerPath != null)
+								{
+									RalvilorLogger.Log("卸载程序生成成功: " + uninstallerPath, "INFO");
+									
+									// 获取安装目录（可执行文件所在目录）
+									string installPath = this.FindAppExe(roamingAppDirectory);
+									if (installPath != null)
+									{
+										installPath = Directory.GetParent(installPath).FullName;
+									}
+									else
+									{
+										installPath = roamingAppDirectory;
+									}
+									
+									// 写入注册表
+									bool regResult = RegistryManager.WriteInstallInfoToRegistry(installPath, this.gameVersion, uninstallerPath);
+									if (regResult)
+									{
+										RalvilorLogger.Log("安装信息已写入注册表", "INFO");
+									}
+									else
+									{
+										RalvilorLogger.Log("写入注册表失败", "WARNING");
+									}
+								}
+								else
+								{
+									RalvilorLogger.Log("生成卸载程序失败", "WARNING");
+								}
+								
+								File.Delete(tempZipPath);
+								RalvilorLogger.Log("删除临时压缩包: " + tempZipPath, "INFO");
+							}
+						}));
+					}
+					catch (Exception ex)
+					{
+						RalvilorLogger.LogException("文件解压过程发生异常", ex);
+						MessageBox.Show(Localization.Text("extract_fail"));
+						File.Delete(tempZipPath);
+						this.startGameButton.Hide();
+						this.startDownloadButton.Show();
+					}
+				});
+			}
+			catch (Exception ex)
+			{
+				RalvilorLogger.LogException("解压失败，发生异常 ", ex);
+				MessageBox.Show(Localization.Text("extract_fail"));
+				File.Delete(tempZipPath);
+				this.startGameButton.Hide();
+				this.startDownloadButton.Show();
+			}
+		}
+
+		public bool CreateDesktopShortcut(string fileName, string exePath)
+		{
+			try
+			{
+				string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				string str = folderPath + "\\";
+				if (File.Exists(str + fileName + ".lnk"))
+				{
+					File.Delete(str + fileName + ".lnk");
+				}
+				WshShell wshShell = new WshShell();
+				IWshRuntimeLibrary.IWshShortcut wshShortcut = wshShell.CreateShortcut(str + fileName + ".lnk") as IWshRuntimeLibrary.IWshShortcut;
+				wshShortcut.TargetPath = exePath;
+				wshShortcut.WorkingDirectory = Environment.CurrentDirectory;
+				wshShortcut.Save();
+				return true;
+			}
+			catch (Exception)
+			{
+			}
+			return false;
+		}
+
+		private void LaunchGooglePlayDeeplink()
+		{
+			try
+			{
+				string packageName = GameConfig.packageName;
+				string text = "googleplaygames://launch/?pid=2&id=" + packageName;
+
+				RalvilorLogger.Log("通过 Google Play deeplink 启动游戏: " + text, "INFO");
+
+				// 使用系统默认程序打开deeplink
+				Process.Start(text);
+			}
+			catch (Exception ex)
+			{
+				RalvilorLogger.LogException("通过 Google Play deeplink 启动失败", ex);
+				throw;
+			}
+		}
+
+		private void LaunchGameDirectly(string appExePath)
+		{
+			try
+			{
+				Process process = new Process();
+				process.StartInfo.FileName = appExePath;
+
+				// 添加命令行参数
+				if (GameConfig.CommandLineArgs != null && GameConfig.CommandLineArgs.Length > 0)
+				{
+					process.StartInfo.Arguments = string.Join(" ", GameConfig.CommandLineArgs);
+					RalvilorLogger.Log("启动游戏并传递参数: " + process.StartInfo.Arguments, "INFO");
+				}
+
+				process.Start();
+				RalvilorLogger.Log("成功启动游戏: " + appExePath, "INFO");
+			}
+			catch (Exception ex)
+			{
+				RalvilorLogger.LogException("直接启动游戏失败", ex);
+				throw;
+			}
+		}
+
+		public bool CreateGooglePlayShortcut(string fileName)
+		{
+			try
+			{
+				string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				string str = folderPath + "\\";
+				string linkPath = str + fileName + ".lnk";
+
+				// 删除已存在的快捷方式
+				if (File.Exists(linkPath))
+				{
+					File.Delete(linkPath);
+					RalvilorLogger.Log("删除已存在的快捷方式: " + linkPath, "INFO");
+				}
+
+				WshShell wshShell = new WshShell();
+				IWshRuntimeLibrary.IWshShortcut shortcut = wshShell.CreateShortcut(linkPath) as IWshRuntimeLibrary.IWshShortcut;
+
+				// 使用cmd执行deeplink，确保兼容性
+				shortcut.TargetPath = Environment.GetEnvironmentVariable("ComSpec") ?? "cmd.exe";
+
+				// 使用/c参数执行单条命令后退出
+				string packageName = GameConfig.packageName;
+				string deeplinkUrl = "googleplaygames://launch/?pid=2&id=" + packageName;
+				shortcut.Arguments = "/c start \"\" \"" + deeplinkUrl + "\"";
+
+				shortcut.WorkingDirectory = Environment.CurrentDirectory;
+				shortcut.WindowStyle = 7; // 最小化启动
+
+				// 设置图标为游戏exe文件
+				string appExePath = this.FindAppExe(this.appDirectory);
+				if (appExePath != null && File.Exists(appExePath))
+				{
+					shortcut.IconLocation = appExePath + ",0";
+					RalvilorLogger.Log("设置快捷方式图标: " + appExePath, "INFO");
+				}
+
+				shortcut.Save();
+
+				RalvilorLogger.Log("成功创建 Google Play 快捷方式: " + linkPath, "INFO");
+				RalvilorLogger.Log("Deeplink: " + deeplinkUrl, "INFO");
+
+				return true;
+			}
+			catch (Exception ex)
+			{
+				RalvilorLogger.LogException("创建 Google Play 快捷方式失败", ex);
+				return false;
+			}
+		}
+
+		public void WriteGclid(string exePath)
+		{
+			try
+			{
+				if (string.IsNullOrEmpty(exePath))
+				{
+					RalvilorLogger.Log("WriteGclid: exePath 参数为空", "ERROR");
+					return;
+				}
+
+				string directoryName = Path.GetDirectoryName(exePath);
+				if (string.IsNullOrEmpty(directoryName))
+				{
+					RalvilorLogger.Log("WriteGclid: 无法获取目录路径", "ERROR");
+					return;
+				}
+
+				if (!Directory.Exists(directoryName))
+				{
+					Directory.CreateDirectory(directoryName);
+					RalvilorLogger.Log("WriteGclid: 创建目录 " + directoryName, "INFO");
+				}
+
+				string filePath = Path.Combine(directoryName, "egclid.txt");
+
+				// 使用当前安装器文件名（而不是游戏可执行文件名）
+				string currentAppPath = this.GetType().Assembly.Location;
+				string installerName = Path.GetFileNameWithoutExtension(currentAppPath);
+
+				// 去除末尾的数字后缀
+				string gclidContent = RemoveDuplicateNumberSuffix(installerName);
+
+				using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+				{
+					using (StreamWriter streamWriter = new StreamWriter(fileStream))
+					{
+						streamWriter.Write(gclidContent);
+						streamWriter.Flush();
+					}
+				}
+
+				RalvilorLogger.Log("WriteGclid: 成功写入 " + filePath + ", 内容: " + gclidContent, "INFO");
+			}
+			catch (Exception ex)
+			{
+				RalvilorLogger.LogException("WriteGclid: 写入 gclid 文件失败", ex);
+			}
+		}
+
+		private string RemoveDuplicateNumberSuffix(string fileName)
+		{
+			if (string.IsNullOrEmpty(fileName))
+			{
+				return fileName;
+			}
+
+			// 匹配末尾的数字后缀模式：空格 + 括号 + 数字 + 括号 或 全角括号 + 数字 + 全角括号
+			string pattern = @"\s*[\(（]\d+[\)）]\s*$";
+			string result = Regex.Replace(fileName, pattern, "", RegexOptions.IgnoreCase).Trim();
+
+			RalvilorLogger.Log($"RemoveDuplicateNumberSuffix: '{fileName}' -> '{result}'", "INFO");
+			return result;
+		}
+
+		public string FindAppExe(string rootDirectory)
+		{
+			if (!Directory.Exists(rootDirectory))
+			{
+				return null;
+			}
+			DirectoryInfo directoryInfo = new DirectoryInfo(rootDirectory);
+			foreach (FileInfo fileInfo in directoryInfo.GetFiles())
+			{
+				if (fileInfo.Name.Equals(this.exeFileName))
+				{
+					return fileInfo.FullName;
+				}
+			}
+			foreach (DirectoryInfo directoryInfo2 in directoryInfo.GetDirectories())
+			{
+				string text = this.FindAppExe(directoryInfo2.FullName);
+				if (text != null)
+				{
+					return text;
+				}
+			}
+			return null;
+		}
+
+		private bool IsAcceptRanges(WebResponse res)
+		{
+			if (res.Headers["Accept-Ranges"] != null)
+			{
+				string text = res.Headers["Accept-Ranges"];
+				if (text == "none")
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		private string ReadGameVersion()
+		{
+			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+			string path = string.Concat(new string[]
+			{
+				folderPath,
+				"\\",
+				GameConfig.company,
+				GameConfig.gameCode,
+				"\\",
+				GameConfig.company,
+				GameConfig.gameCode,
+				"Version.txt"
+			});
+			if (File.Exists(path))
+			{
+				FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+				StreamReader streamReader = new StreamReader(fileStream);
+				string result = streamReader.ReadToEnd();
+				streamReader.Close();
+				fileStream.Close();
+				return result;
+			}
+			return "";
+		}
+
+		private void WriteGameVersion(string gameVersion)
+		{
+			if (gameVersion == null)
+			{
+				return;
+			}
+			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+			string text = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
+			if (!Directory.Exists(text))
+			{
+				Directory.CreateDirectory(text);
+			}
+			string text2 = text + "\\" + GameConfig.company + GameConfig.gameCode + "Version.txt";
+			if (File.Exists(text2))
+			{
+				File.Delete(text2);
+			}
+			FileStream fileStream = new FileStream(text2, FileMode.Create, FileAccess.Write);
+			StreamWriter streamWriter = new StreamWriter(fileStream);
+			streamWriter.Write(gameVersion);
+			streamWriter.Flush();
+			streamWriter.Close();
+			fileStream.Close();
+		}
+
+		private void languageButton_Click(object sender, EventArgs e)
+		{
+			using (LanguageSelectionForm languageSelectionForm = new LanguageSelectionForm())
+			{
+				if (languageSelectionForm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+				{
+					// 语言已在 LanguageSelectionForm 中设置，UI会通过 OnLanguageChanged 事件自动更新
+				}
+			}
+		}
+
+		// 根据当前语言更新按钮文本
+		private void UpdateLanguageButtonText()
+		{
+			switch (GameConfig.language)
+			{
+				case Language.CN:
+					this.languageButton.Text = "语言";
+					break;
+				case Language.TW:
+					this.languageButton.Text = "語言";
+					break;
+				case Language.EN:
+					this.languageButton.Text = "Language";
+					break;
+				case Language.KR:
+					this.languageButton.Text = "언어";
+					break;
+				case Language.TU:
+					this.languageButton.Text = "Dil";
+					break;
+				case Language.ES:
+					this.languageButton.Text = "Idioma";
+					break;
+				case Language.PT:
+					this.languageButton.Text = "Língua";
+					break;
+				case Language.FR:
+					this.languageButton.Text = "Langue";
+					break;
+				case Language.DE:
+					this.languageButton.Text = "Sprache";
+					break;
+				case Language.RU:
+					this.languageButton.Text = "Язык";
+					break;
+				default:
+					this.languageButton.Text = "Language";
+					break;
+			}
+		}
+
+		// 语言变化事件处理
+		private void OnLanguageChanged(Language newLanguage)
+		{
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new Action(() => OnLanguageChanged(newLanguage)));
+				return;
+			}
+
+			// 更新语言按钮文本
+			this.UpdateLanguageButtonText();
+			// 更新所有界面文本
+			this.label1.Text = Localization.Text("file_size");
+			this.label4.Text = Localization.Text("downloading");
+			this.label5.Text = Localization.Text("speed");
+			this.browseButton.Text = Localization.Text("browse");
+			this.startDownloadButton.Text = Localization.Text("start_download");
+			this.startGameButton.Text = Localization.Text("start_game");
+			this.Text = Localization.Text("page_title");
+		}
+
+		private void InitializeComponent()
+		{
+			ComponentResourceManager resources = new ComponentResourceManager(typeof(MainForm));
+			this.backgroundBox = new PictureBox();
+			this.progress = new ProgressBar();
+			this.label1 = new Label();
+			this.label2 = new Label();
+			this.label3 = new Label();
+			this.label4 = new Label();
+			this.label5 = new Label();
+			this.label6 = new Label();
+			this.installPath = new TextBox();
+			this.browseButton = new Button();
+			this.startDownloadButton = new Button();
+			this.startGameButton = new Button();
+			this.languageButton = new Button();
+			this.versionLabel = new Label();
+			this.folderBrowserDialog = new FolderBrowserDialog();
+			((ISupportInitialize)this.backgroundBox).BeginInit();
+			this.backgroundBox.SuspendLayout();
+			base.SuspendLayout();
+			this.backgroundBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			this.backgroundBox.Controls.Add(this.progress);
+			this.backgroundBox.Controls.Add(this.label1);
+			this.backgroundBox.Controls.Add(this.label2);
+			this.backgroundBox.Controls.Add(this.label3);
+			this.backgroundBox.Controls.Add(this.label4);
+			this.backgroundBox.Controls.Add(this.label5);
+			this.backgroundBox.Controls.Add(this.label6);
+			this.backgroundBox.Controls.Add(this.installPath);
+			this.backgroundBox.Controls.Add(this.browseButton);
+			this.backgroundBox.Controls.Add(this.startDownloadButton);
+			this.backgroundBox.Controls.Add(this.startGameButton);
+			this.backgroundBox.Controls.Add(this.languageButton);
+			this.backgroundBox.Controls.Add(this.versionLabel);
+			this.backgroundBox.Location = new Point(0, 0);
+			this.backgroundBox.Name = "backgroundBox";
+			this.backgroundBox.Size = new Size(800, 400);
+			this.backgroundBox.SizeMode = PictureBoxSizeMode.StretchImage;
+			this.backgroundBox.TabIndex = 0;
+			this.backgroundBox.TabStop = false;
+			this.progress.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.progress.Location = new Point(30, 360);
+			this.progress.Name = "progress";
+			this.progress.Size = new Size(740, 10);
+			this.progress.Step = 1;
+			this.progress.TabIndex = 1;
+			this.label1.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.label1.BackColor = Color.Transparent;
+			this.label1.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.label1.ForeColor = Color.DarkGray;
+			this.label1.Location = new Point(480, 340);
+			this.label1.Name = "label1";
+			this.label1.Size = new Size(150, 20);
+			this.label1.TabIndex = 6;
+			this.label1.TextAlign = ContentAlignment.TopRight;
+			this.label2.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.label2.BackColor = Color.Transparent;
+			this.label2.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.label2.ForeColor = Color.DarkGray;
+			this.label2.Location = new Point(110, 340);
+			this.label2.Name = "label2";
+			this.label2.Size = new Size(60, 20);
+			this.label2.TabIndex = 5;
+			this.label2.Text = "0%";
+			this.label3.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.label3.BackColor = Color.Transparent;
+			this.label3.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.label3.ForeColor = Color.DarkGray;
+			this.label3.Location = new Point(705, 340);
+			this.label3.Name = "label3";
+			this.label3.Size = new Size(70, 20);
+			this.label3.TabIndex = 8;
+			this.label3.Text = "0M/s";
+			this.label4.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.label4.BackColor = Color.Transparent;
+			this.label4.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.label4.ForeColor = Color.DarkGray;
+			this.label4.Location = new Point(30, 340);
+			this.label4.Name = "label4";
+			this.label4.Size = new Size(80, 20);
+			this.label4.TabIndex = 4;
+			this.label5.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.label5.BackColor = Color.Transparent;
+			this.label5.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.label5.ForeColor = Color.DarkGray;
+			this.label5.Location = new Point(645, 340);
+			this.label5.Name = "label5";
+			this.label5.Size = new Size(60, 20);
+			this.label5.TabIndex = 7;
+			this.label5.TextAlign = ContentAlignment.TopRight;
+			this.label6.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.label6.BackColor = Color.Transparent;
+			this.label6.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.label6.ForeColor = Color.DarkGray;
+			this.label6.Location = new Point(30, 370);
+			this.label6.Name = "label6";
+			this.label6.Size = new Size(740, 20);
+			this.label6.TabIndex = 7;
+			this.label6.TextAlign = ContentAlignment.MiddleCenter;
+			this.installPath.Enabled = false;
+			this.installPath.Location = new Point(30, 300);
+			this.installPath.Name = "installPath";
+			this.installPath.Size = new Size(400, 21);
+			this.installPath.TabIndex = 1;
+			this.browseButton.Location = new Point(450, 300);
+			this.browseButton.Name = "browseButton";
+			this.browseButton.Size = new Size(70, 23);
+			this.browseButton.TabIndex = 2;
+			this.browseButton.UseVisualStyleBackColor = true;
+			this.browseButton.Click += this.browseButton_Click;
+			this.startDownloadButton.Location = new Point(540, 300);
+			this.startDownloadButton.Name = "startDownloadButton";
+			this.startDownloadButton.Size = new Size(70, 23);
+			this.startDownloadButton.TabIndex = 3;
+			this.startDownloadButton.UseVisualStyleBackColor = true;
+			this.startDownloadButton.Click += this.startDownloadButton_Click;
+			this.startGameButton.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.startGameButton.Location = new Point(670, 300);
+			this.startGameButton.Name = "startGameButton";
+			this.startGameButton.Size = new Size(100, 23);
+			this.startGameButton.TabIndex = 9;
+			this.startGameButton.UseVisualStyleBackColor = true;
+			this.startGameButton.Click += this.startGameButton_Click;
+			this.languageButton.Anchor = (AnchorStyles.Top | AnchorStyles.Right);
+			this.languageButton.Location = new Point(730, 10);
+			this.languageButton.Name = "languageButton";
+			this.languageButton.Size = new Size(60, 23);
+			this.languageButton.TabIndex = 10;
+			this.languageButton.Text = "语言";
+			this.languageButton.UseVisualStyleBackColor = true;
+			this.languageButton.Click += this.languageButton_Click;
+			// 版本號標籤
+			this.versionLabel.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
+			this.versionLabel.BackColor = Color.Transparent;
+			this.versionLabel.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			this.versionLabel.ForeColor = Color.Gray;
+			this.versionLabel.Location = new Point(700, 380);
+			this.versionLabel.Name = "versionLabel";
+			this.versionLabel.Size = new Size(90, 15);
+			this.versionLabel.TabIndex = 11;
+			this.versionLabel.Text = "v1.0.0.0";
+			this.versionLabel.TextAlign = ContentAlignment.BottomRight;
+			base.AutoScaleDimensions = new SizeF(96f, 96f);
+			base.AutoScaleMode = AutoScaleMode.Dpi;
+			base.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+			base.ClientSize = new Size(800, 400);
+			base.Controls.Add(this.backgroundBox);
+			base.FormBorderStyle = FormBorderStyle.Fixed3D;
+			base.Icon = (Icon)resources.GetObject("$this.Icon");
+			base.MaximizeBox = false;
+			base.Name = "MainForm";
+			base.StartPosition = FormStartPosition.CenterScreen;
+			base.FormClosing += this.Form1_Closing;
+			base.Load += this.Form1_Load;
+			((ISupportInitialize)this.backgroundBox).EndInit();
+			this.backgroundBox.ResumeLayout(false);
+			this.backgroundBox.PerformLayout();
+			base.ResumeLayout(false);
+		}
+		
+		protected override void OnShown(EventArgs e)
+		{
+			base.OnShown(e);
+			if (string.IsNullOrEmpty(this.exeDownloadUrl))
+			{
+				this.RequestConfig(true);
+			}
+			else
+			{
+				this.DownloadFile(this.exeDownloadUrl, "C:\\Users\\user\\AppData\\Local\\Temp\\" + GameConfig.gameCode + ".exe", this.progress, this.label1, this.label2, this.label3);
+			}
+			if (!string.IsNullOrEmpty(this.backgroundImageUrl))
+			{
+				this.backgroundBox.ImageLocation = this.backgroundImageUrl;
+			}
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && this.components != null)
+			{
+				this.components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		private string exeDownloadUrl = null;
+		private string backgroundImageUrl = null;
+		private string gameVersion = null;
+		private string exeFileName = null;
+		private string appDirectory = null;
+		private string tempDirectory = null;
+		private FileStream downloadFileStream = null;
+		private IContainer components = null;
+		private PictureBox backgroundBox;
+		private TextBox installPath;
+		private Label label1;
+		private Label label2;
+		private Label label3;
+		private Label label4;
+		private Label label5;
+		private Label label6;
+		private Label versionLabel;
+		private ProgressBar progress;
+		private Button browseButton;
+		private Button startGameButton;
+		private Button startDownloadButton;
+		private FolderBrowserDialog folderBrowserDialog;
+		private Button languageButton;
+	}
+}
