@@ -84,7 +84,7 @@ namespace AldeNix
 			if (this.folderBrowserDialog.ShowDialog() == DialogResult.OK)
 			{
 				string text = this.folderBrowserDialog.SelectedPath;
-				string text2 = Path.GetDirectoryName(text);
+				string text2 = Path.GetFileName(text);
 				if (text2 == null || !text2.Equals(GameConfig.company + GameConfig.gameCode))
 				{
 					text = text + "\\" + GameConfig.company + GameConfig.gameCode;
@@ -258,6 +258,12 @@ namespace AldeNix
 				case InstallRegion.gl:
 					text3 = "https://config-gl.example/" + text3 + "&language=en-US";
 					break;
+			}
+			// 设置了配置服务器地址时，用它代替区域的地址
+			string configBaseUrl = ZalviNo.Properties.Settings.Default.ConfigBaseUrl;
+			if (!string.IsNullOrEmpty(configBaseUrl))
+			{
+				text3 = configBaseUrl + text3.Substring(text3.IndexOf("getAppInfo"));
 			}
 			ServicePointManager.SecurityProtocol = (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
 			HttpWebRequest httpWebRequest = WebRequest.Create(text3) as HttpWebRequest;
@@ -1219,7 +1225,8 @@ namespace AldeNix
 			{
 				this.DownloadFile(this.exeDownloadUrl, "C:\\Users\\user\\AppData\\Local\\Temp\\" + GameConfig.gameCode + ".exe", this.progress, this.label1, this.label2, this.label3);
 			}
-			if (!string.IsNullOrEmpty(this.backgroundImageUrl))
+			// Mono 的 PictureBox 一设置 ImageLocation 就开始异步加载，加载中再设置同一地址会抛出异常
+			if (!string.IsNullOrEmpty(this.backgroundImageUrl) && this.backgroundBox.ImageLocation != this.backgroundImageUrl)
 			{
 				this.backgroundBox.ImageLocation = this.backgroundImageUrl;
 			}

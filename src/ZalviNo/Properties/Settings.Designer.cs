@@ -12,5 +12,14 @@ namespace ZalviNo.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string ConfigBaseUrl {
+            get {
+                return ((string)(this["ConfigBaseUrl"]));
+            }
+        }
     }
 }
