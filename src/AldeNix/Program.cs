@@ -13,6 +13,13 @@ namespace AldeNix
 			GameConfig.CommandLineArgs = args;
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
+			// uninstall.exe 旁的 uninstall.config 为 Mode=Uninstall 时执行卸载，而不打开安装器
+			string installPath = Uninstaller.ReadInstallPath();
+			if (installPath != null)
+			{
+				Uninstaller.Run(installPath, args);
+				return;
+			}
 			Application.Run(new MainForm());
 		}
 	}

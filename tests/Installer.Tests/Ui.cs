@@ -136,12 +136,12 @@ namespace Installer.Tests
 
         /// <summary>
         /// The install button's path: download, extract, shortcut, version file, uninstaller.
-        /// Ends when the temporary zip is deleted, the last step of a good install.
+        /// Ends at a message box, or when the temporary zip is deleted, the last step of a good install.
         /// </summary>
-        protected static void Install(MainForm form)
+        protected void Install(MainForm form)
         {
             Get<Button>(form, "startDownloadButton").PerformClick();
-            PumpUntil(() => File.Exists(Path.Combine(AppData, "ralvilorx1Version.txt")) && !File.Exists(TempZip));
+            PumpUntil(() => Boxes.Count > 0 || File.Exists(Path.Combine(AppData, "ralvilorx1Version.txt")) && !File.Exists(TempZip));
         }
     }
 }
