@@ -126,6 +126,8 @@ namespace AldeNix
 		{
 			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 			string text = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
+			// 版本号文件在下面删除的目录中，先读出
+			string a = this.ReadGameVersion();
 			if (Directory.Exists(text))
 			{
 				Directory.Delete(text, true);
@@ -151,8 +153,7 @@ namespace AldeNix
 			{
 				Directory.CreateDirectory(this.appDirectory);
 			}
-			string a = this.ReadGameVersion();
-			if (!this.gameVersion.Equals(a) && !a.Equals(""))
+			if (!a.Equals(this.gameVersion) && !a.Equals(""))
 			{
 				MessageBox.Show(Localization.Text("sure_kill_game"));
 			}
@@ -266,14 +267,16 @@ namespace AldeNix
 				text3 = configBaseUrl + text3.Substring(text3.IndexOf("getAppInfo"));
 			}
 			ServicePointManager.SecurityProtocol = (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
-			HttpWebRequest httpWebRequest = WebRequest.Create(text3) as HttpWebRequest;
-			httpWebRequest.Method = "GET";
-			HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
-			Stream responseStream = httpWebResponse.GetResponseStream();
-			StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8);
-			string json = streamReader.ReadToEnd();
 			try
 			{
+				HttpWebRequest httpWebRequest = WebRequest.Create(text3) as HttpWebRequest;
+				httpWebRequest.Method = "GET";
+				HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
+				Stream responseStream = httpWebResponse.GetResponseStream();
+				StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8);
+				string json = streamReader.ReadToEnd();
+				streamReader.Close();
+				httpWebResponse.Close();
 				JObject jobject = JObject.Parse(json);
 				if (!jobject.ContainsKey("code"))
 				{
@@ -422,6 +425,7 @@ namespace AldeNix
 			this.downloadFileStream = fileStream;
 			float num2 = 0f;
 			long num3 = 0L;
+			HttpWebResponse httpWebResponse = null;
 			try
 			{
 				RalvilorLogger.Log("开始下载文件: " + URL, "INFO");
@@ -431,21 +435,29 @@ namespace AldeNix
 					httpWebRequest.AddRange(num - 1L);
 					RalvilorLogger.Log("启用断点续传，从位置: " + num.ToString(), "INFO");
 				}
-				HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+				httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 				bool flag = this.IsAcceptRanges(httpWebResponse);
 				RalvilorLogger.Log("文件支持断点续传: " + flag, "INFO");
 				if (httpWebResponse.ContentLength == 1L)
 				{
+					httpWebResponse.Close();
 					fileStream.Close();
 					this.downloadFileStream = null;
 				}
 				else
 				{
+					httpWebResponse.Close();
 					httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
 					httpWebRequest.AddRange(num);
 					FileInfo fileInfo = new FileInfo(filename);
 					num3 = fileInfo.Length;
 					httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+					if (httpWebResponse.StatusCode != HttpStatusCode.PartialContent)
+					{
+						// 服务器忽略了 Range，返回的是整个文件，从头写入
+						fileStream.SetLength(0L);
+						num3 = 0L;
+					}
 					long num4 = httpWebResponse.ContentLength + num3;
 					if (prog != null)
 					{
@@ -488,6 +500,10 @@ namespace AldeNix
 			}
 			catch (Exception ex)
 			{
+				if (httpWebResponse != null)
+				{
+					httpWebResponse.Close();
+				}
 				fileStream.Close();
 				this.downloadFileStream = null;
 				RalvilorLogger.LogException("文件下载失败，", ex);
@@ -693,10 +709,13 @@ namespace AldeNix
 					catch (Exception ex)
 					{
 						RalvilorLogger.LogException("文件解压过程发生异常", ex);
-						MessageBox.Show(Localization.Text("extract_fail"));
-						File.Delete(tempZipPath);
-						this.startGameButton.Hide();
-						this.startDownloadButton.Show();
+						this.Invoke(new Action(() =>
+						{
+							MessageBox.Show(Localization.Text("extract_fail"));
+							File.Delete(tempZipPath);
+							this.startGameButton.Hide();
+							this.startDownloadButton.Show();
+						}));
 					}
 				});
 			}
@@ -723,7 +742,7 @@ namespace AldeNix
 				WshShell wshShell = new WshShell();
 				IWshRuntimeLibrary.IWshShortcut wshShortcut = wshShell.CreateShortcut(str + fileName + ".lnk") as IWshRuntimeLibrary.IWshShortcut;
 				wshShortcut.TargetPath = exePath;
-				wshShortcut.WorkingDirectory = Environment.CurrentDirectory;
+				wshShortcut.WorkingDirectory = Path.GetDirectoryName(exePath);
 				wshShortcut.Save();
 				return true;
 			}
@@ -762,7 +781,8 @@ namespace AldeNix
 				// 添加命令行参数
 				if (GameConfig.CommandLineArgs != null && GameConfig.CommandLineArgs.Length > 0)
 				{
-					process.StartInfo.Arguments = string.Join(" ", GameConfig.CommandLineArgs);
+					// 每个参数加上引号（转义其中的引号和末尾的反斜杠），含空格的参数不会被拆开
+					process.StartInfo.Arguments = string.Join(" ", Array.ConvertAll(GameConfig.CommandLineArgs, arg => "\"" + Regex.Replace(Regex.Replace(arg, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\""));
 					RalvilorLogger.Log("启动游戏并传递参数: " + process.StartInfo.Arguments, "INFO");
 				}
 

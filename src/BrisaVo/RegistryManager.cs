@@ -45,8 +45,8 @@ namespace BrisaVo
                         key.SetValue("DisplayVersion", gameVersion);
                         key.SetValue("Publisher", GetPublisherName());
                         key.SetValue("InstallLocation", installPath);
-                        key.SetValue("UninstallString", uninstallExePath);
-                        // The quiet form quotes the path so spaces in the install folder survive.
+                        // Both forms quote the path so spaces in the install folder survive.
+                        key.SetValue("UninstallString", $"\"{uninstallExePath}\"");
                         // "/S" is the switch passed to the copied executable.
                         key.SetValue("QuietUninstallString", $"\"{uninstallExePath}\" /S");
                         key.SetValue("InstallDate", DateTime.Now.ToString("yyyyMMdd"));

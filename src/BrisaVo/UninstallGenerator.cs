@@ -18,8 +18,8 @@ namespace BrisaVo
         /// <returns>生成的卸载程序路径，失败返回null</returns>
         public static string GenerateUninstaller(string installPath, string gameVersion)
         {
-            // Returns null only if the copy fails. Failures in the config or batch helpers are
-            // caught inside them, so a path can be returned while those files are missing.
+            // Returns null if the copy or the config fails. A failure in the batch helper is
+            // caught inside it, so a path can be returned while the batch file is missing.
             try
             {
                 // 生成卸载程序路径
@@ -77,6 +77,8 @@ InstallDate={DateTime.Now:yyyyMMdd}
             catch (Exception ex)
             {
                 RalvilorLogger.LogException($"创建卸载配置文件失败", ex);
+                // 没有配置文件，卸载程序无法进入卸载模式
+                throw;
             }
         }
         
@@ -93,8 +95,8 @@ InstallDate={DateTime.Now:yyyyMMdd}
                 // Only "%" is doubled, because the batch parser expands %name% even inside quotes.
                 // An install path at a drive root has a null parent here, which leaves "cd /d"
                 // with an empty path.
-                string parentDir = EscapeForBatch(Path.GetDirectoryName(installPath));
-                string dirName = EscapeForBatch(Path.GetFileName(installPath));
+                string parentDir = EscapeForBatch(Path.GetDirectoryName(installPath.TrimEnd('\\', '/')));
+                string dirName = EscapeForBatch(Path.GetFileName(installPath.TrimEnd('\\', '/')));
                 string batchContent = $@"@echo off
 echo 正在卸载 {appName}...
 echo.

@@ -32,7 +32,7 @@ namespace Installer.Tests
                     {
                         Assert.Equal("x1.exe", key.GetValue("DisplayName"));
                         Assert.Equal(Path.Combine(AppData, "bin"), key.GetValue("InstallLocation"));
-                        Assert.True(File.Exists((string)key.GetValue("UninstallString")));
+                        Assert.True(File.Exists(((string)key.GetValue("UninstallString")).Trim('"')));
                     }
                     Assert.True(Get<Button>(form, "startGameButton").Enabled);
                 }
@@ -124,6 +124,21 @@ namespace Installer.Tests
                 }
             });
             Assert.Empty(Boxes);
+        }
+
+        [Fact]
+        public void AConfigServerErrorIsShownAsInitFailure()
+        {
+            ZalviNo.Properties.Settings.Default["ConfigBaseUrl"] = Environment.GetEnvironmentVariable("CONFIG_BASE_URL") + "missing/";
+            OnUiThread(() =>
+            {
+                using (MainForm form = ShowMainForm())
+                {
+                    PumpUntil(() => Boxes.Count > 0);
+                    Assert.True(Get<Button>(form, "startDownloadButton").Visible);
+                }
+            });
+            Assert.Equal(new[] { Localization.Text("init_fail") }, Boxes);
         }
 
         [Fact]

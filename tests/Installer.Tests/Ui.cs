@@ -30,7 +30,8 @@ namespace Installer.Tests
         protected InstallerTest()
         {
             ZalviNo.Properties.Settings.Default["ConfigBaseUrl"] = Environment.GetEnvironmentVariable("CONFIG_BASE_URL");
-            // As the installer's App.config does: each window leaves its config response open.
+            // Mono's PictureBox keeps the connection of a background load whose window is disposed
+            // while it loads, as most tests' windows are.
             ServicePointManager.DefaultConnectionLimit = 100;
             // The program has one main window; drop the windows of earlier tests.
             typeof(GameConfig).GetField("LanguageChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
