@@ -7,6 +7,9 @@ class Game
 {
     static void Main(string[] args)
     {
-        File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "args.txt"), string.Join(" ", args));
+        // Written whole under another name first, so args.txt is never seen empty or half written.
+        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "args.txt");
+        File.WriteAllText(path + ".tmp", string.Join(" ", args));
+        File.Move(path + ".tmp", path);
     }
 }
