@@ -35,18 +35,18 @@ namespace AldeNix
 			this.tempDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Temp";
 			this.InitializeComponent();
 			this.installPath.Text = this.appDirectory;
-			this.label1.Text = Localization.Text("file_size");
-			this.label4.Text = Localization.Text("downloading");
+			this.fileSizeLabel.Text = Localization.Text("file_size");
+			this.statusLabel.Text = Localization.Text("downloading");
 			// 初始化语言按钮文本
 			this.UpdateLanguageButtonText();
 			// 订阅语言变化事件
 			GameConfig.LanguageChanged += OnLanguageChanged;
-			this.label5.Text = Localization.Text("speed");
+			this.speedTitleLabel.Text = Localization.Text("speed");
 			this.browseButton.Text = Localization.Text("browse");
 			this.startDownloadButton.Text = Localization.Text("start_download");
 			this.startGameButton.Text = Localization.Text("start_game");
 			this.startGameButton.Hide();
-			this.label6.Hide();
+			this.tipsLabel.Hide();
 			if (GameConfig.debug)
 			{
 				this.languageButton.Show();
@@ -140,13 +140,13 @@ namespace AldeNix
 			streamWriter.Close();
 			fileStream.Close();
 			this.progress.Show();
-			this.label1.Show();
-			this.label2.Show();
-			this.label3.Show();
-			this.label4.Show();
-			this.label5.Show();
-			this.label6.Text = Localization.Text("extract_tips");
-			this.label6.Show();
+			this.fileSizeLabel.Show();
+			this.percentLabel.Show();
+			this.speedLabel.Show();
+			this.statusLabel.Show();
+			this.speedTitleLabel.Show();
+			this.tipsLabel.Text = Localization.Text("extract_tips");
+			this.tipsLabel.Show();
 			this.browseButton.Enabled = false;
 			this.startDownloadButton.Enabled = false;
 			if (!Directory.Exists(this.appDirectory))
@@ -157,7 +157,7 @@ namespace AldeNix
 			{
 				MessageBox.Show(Localization.Text("sure_kill_game"));
 			}
-			this.DownloadFile(this.exeDownloadUrl, this.tempDirectory + "\\" + GameConfig.company + GameConfig.gameCode + ".zip", this.progress, this.label1, this.label2, this.label3);
+			this.DownloadFile(this.exeDownloadUrl, this.tempDirectory + "\\" + GameConfig.company + GameConfig.gameCode + ".zip", this.progress, this.fileSizeLabel, this.percentLabel, this.speedLabel);
 		}
 
 		private void startGameButton_Click(object sender, EventArgs e)
@@ -308,12 +308,12 @@ namespace AldeNix
 						bool flag = (bool)jobject3["isCustomInstallPath"];
 						if (a.Equals("light"))
 						{
-							this.label1.ForeColor = Color.LightGray;
-							this.label2.ForeColor = Color.LightGray;
-							this.label3.ForeColor = Color.LightGray;
-							this.label4.ForeColor = Color.LightGray;
-							this.label5.ForeColor = Color.LightGray;
-							this.label6.ForeColor = Color.LightGray;
+							this.fileSizeLabel.ForeColor = Color.LightGray;
+							this.percentLabel.ForeColor = Color.LightGray;
+							this.speedLabel.ForeColor = Color.LightGray;
+							this.statusLabel.ForeColor = Color.LightGray;
+							this.speedTitleLabel.ForeColor = Color.LightGray;
+							this.tipsLabel.ForeColor = Color.LightGray;
 						}
 						if (!flag)
 						{
@@ -329,11 +329,11 @@ namespace AldeNix
 									if (text4 != null && this.gameVersion.Equals(a2))
 									{
 										this.progress.Hide();
-										this.label1.Hide();
-										this.label2.Hide();
-										this.label3.Hide();
-										this.label4.Hide();
-										this.label5.Hide();
+										this.fileSizeLabel.Hide();
+										this.percentLabel.Hide();
+										this.speedLabel.Hide();
+										this.statusLabel.Hide();
+										this.speedTitleLabel.Hide();
 										this.startGameButton.Show();
 										this.startGameButton.Enabled = true;
 										this.startGameButton.Text = Localization.Text("start_game");
@@ -344,17 +344,17 @@ namespace AldeNix
 								{
 									MessageBox.Show(Localization.Text("sure_kill_game"));
 								}
-								this.DownloadFile(this.exeDownloadUrl, this.tempDirectory + "\\" + GameConfig.company + GameConfig.gameCode + ".zip", this.progress, this.label1, this.label2, this.label3);
+								this.DownloadFile(this.exeDownloadUrl, this.tempDirectory + "\\" + GameConfig.company + GameConfig.gameCode + ".zip", this.progress, this.fileSizeLabel, this.percentLabel, this.speedLabel);
 							}
 						}
 						else
 						{
 							this.progress.Hide();
-							this.label1.Hide();
-							this.label2.Hide();
-							this.label3.Hide();
-							this.label4.Hide();
-							this.label5.Hide();
+							this.fileSizeLabel.Hide();
+							this.percentLabel.Hide();
+							this.speedLabel.Hide();
+							this.statusLabel.Hide();
+							this.speedTitleLabel.Hide();
 							string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 							string text5 = string.Concat(new string[]
 							{
@@ -512,20 +512,20 @@ namespace AldeNix
 				this.startDownloadButton.Enabled = true;
 				prog.Hide();
 				totalSize.Hide();
-				this.label2.Hide();
-				this.label4.Hide();
-				this.label5.Hide();
+				this.percentLabel.Hide();
+				this.statusLabel.Hide();
+				this.speedTitleLabel.Hide();
 				downloadSpeed.Hide();
 				return;
 			}
-			this.label4.Text = Localization.Text("download_finish");
+			this.statusLabel.Text = Localization.Text("download_finish");
 			this.startGameButton.Text = Localization.Text("extracting");
 			this.startGameButton.Show();
 			this.startGameButton.Enabled = false;
-			this.label2.Text = "100%";
+			this.percentLabel.Text = "100%";
 			prog.Maximum = 100;
 			prog.Value = 100;
-			this.label6.Hide();
+			this.tipsLabel.Hide();
 			this.ExtractFile(filename, this.appDirectory);
 		}
 
@@ -571,12 +571,12 @@ namespace AldeNix
 				}
 				
 				// 更新UI状态
-				this.label4.Text = Localization.Text("extracting");
-				this.label2.Text = "0%";
+				this.statusLabel.Text = Localization.Text("extracting");
+				this.percentLabel.Text = "0%";
 				this.progress.Value = 0;
-				this.label1.Hide();
-				this.label3.Hide();
-				this.label5.Hide();
+				this.fileSizeLabel.Hide();
+				this.speedLabel.Hide();
+				this.speedTitleLabel.Hide();
 				
 				// 使用 System.IO.Compression.ZipArchive 进行解压，实现异步操作和进度显示
 				Task.Run(() =>
@@ -603,7 +603,7 @@ namespace AldeNix
 								this.Invoke(new Action(() =>
 								{
 									this.progress.Value = (int)currentPercent;
-									this.label2.Text = currentPercent.ToString("f2") + "%";
+									this.percentLabel.Text = currentPercent.ToString("f2") + "%";
 								}));
 								
 								// 提取文件或创建目录
@@ -638,8 +638,8 @@ namespace AldeNix
 						this.Invoke(new Action(() =>
 						{
 							this.progress.Value = 100;
-							this.label2.Text = "100%";
-							this.label4.Text = Localization.Text("extract_finish");
+							this.percentLabel.Text = "100%";
+							this.statusLabel.Text = Localization.Text("extract_finish");
 							this.startGameButton.Enabled = true;
 							this.startGameButton.Text = Localization.Text("start_game");
 							string appExePath = this.FindAppExe(roamingAppDirectory);
@@ -1064,9 +1064,9 @@ namespace AldeNix
 			// 更新语言按钮文本
 			this.UpdateLanguageButtonText();
 			// 更新所有界面文本
-			this.label1.Text = Localization.Text("file_size");
-			this.label4.Text = Localization.Text("downloading");
-			this.label5.Text = Localization.Text("speed");
+			this.fileSizeLabel.Text = Localization.Text("file_size");
+			this.statusLabel.Text = Localization.Text("downloading");
+			this.speedTitleLabel.Text = Localization.Text("speed");
 			this.browseButton.Text = Localization.Text("browse");
 			this.startDownloadButton.Text = Localization.Text("start_download");
 			this.startGameButton.Text = Localization.Text("start_game");
@@ -1078,12 +1078,12 @@ namespace AldeNix
 			ComponentResourceManager resources = new ComponentResourceManager(typeof(MainForm));
 			this.backgroundBox = new PictureBox();
 			this.progress = new ProgressBar();
-			this.label1 = new Label();
-			this.label2 = new Label();
-			this.label3 = new Label();
-			this.label4 = new Label();
-			this.label5 = new Label();
-			this.label6 = new Label();
+			this.fileSizeLabel = new Label();
+			this.percentLabel = new Label();
+			this.speedLabel = new Label();
+			this.statusLabel = new Label();
+			this.speedTitleLabel = new Label();
+			this.tipsLabel = new Label();
 			this.installPath = new TextBox();
 			this.browseButton = new Button();
 			this.startDownloadButton = new Button();
@@ -1096,12 +1096,12 @@ namespace AldeNix
 			base.SuspendLayout();
 			this.backgroundBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			this.backgroundBox.Controls.Add(this.progress);
-			this.backgroundBox.Controls.Add(this.label1);
-			this.backgroundBox.Controls.Add(this.label2);
-			this.backgroundBox.Controls.Add(this.label3);
-			this.backgroundBox.Controls.Add(this.label4);
-			this.backgroundBox.Controls.Add(this.label5);
-			this.backgroundBox.Controls.Add(this.label6);
+			this.backgroundBox.Controls.Add(this.fileSizeLabel);
+			this.backgroundBox.Controls.Add(this.percentLabel);
+			this.backgroundBox.Controls.Add(this.speedLabel);
+			this.backgroundBox.Controls.Add(this.statusLabel);
+			this.backgroundBox.Controls.Add(this.speedTitleLabel);
+			this.backgroundBox.Controls.Add(this.tipsLabel);
 			this.backgroundBox.Controls.Add(this.installPath);
 			this.backgroundBox.Controls.Add(this.browseButton);
 			this.backgroundBox.Controls.Add(this.startDownloadButton);
@@ -1120,59 +1120,59 @@ namespace AldeNix
 			this.progress.Size = new Size(740, 10);
 			this.progress.Step = 1;
 			this.progress.TabIndex = 1;
-			this.label1.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-			this.label1.BackColor = Color.Transparent;
-			this.label1.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
-			this.label1.ForeColor = Color.DarkGray;
-			this.label1.Location = new Point(480, 340);
-			this.label1.Name = "label1";
-			this.label1.Size = new Size(150, 20);
-			this.label1.TabIndex = 6;
-			this.label1.TextAlign = ContentAlignment.TopRight;
-			this.label2.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-			this.label2.BackColor = Color.Transparent;
-			this.label2.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
-			this.label2.ForeColor = Color.DarkGray;
-			this.label2.Location = new Point(110, 340);
-			this.label2.Name = "label2";
-			this.label2.Size = new Size(60, 20);
-			this.label2.TabIndex = 5;
-			this.label2.Text = "0%";
-			this.label3.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-			this.label3.BackColor = Color.Transparent;
-			this.label3.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
-			this.label3.ForeColor = Color.DarkGray;
-			this.label3.Location = new Point(705, 340);
-			this.label3.Name = "label3";
-			this.label3.Size = new Size(70, 20);
-			this.label3.TabIndex = 8;
-			this.label3.Text = "0M/s";
-			this.label4.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-			this.label4.BackColor = Color.Transparent;
-			this.label4.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
-			this.label4.ForeColor = Color.DarkGray;
-			this.label4.Location = new Point(30, 340);
-			this.label4.Name = "label4";
-			this.label4.Size = new Size(80, 20);
-			this.label4.TabIndex = 4;
-			this.label5.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-			this.label5.BackColor = Color.Transparent;
-			this.label5.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
-			this.label5.ForeColor = Color.DarkGray;
-			this.label5.Location = new Point(645, 340);
-			this.label5.Name = "label5";
-			this.label5.Size = new Size(60, 20);
-			this.label5.TabIndex = 7;
-			this.label5.TextAlign = ContentAlignment.TopRight;
-			this.label6.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
-			this.label6.BackColor = Color.Transparent;
-			this.label6.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
-			this.label6.ForeColor = Color.DarkGray;
-			this.label6.Location = new Point(30, 370);
-			this.label6.Name = "label6";
-			this.label6.Size = new Size(740, 20);
-			this.label6.TabIndex = 7;
-			this.label6.TextAlign = ContentAlignment.MiddleCenter;
+			this.fileSizeLabel.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.fileSizeLabel.BackColor = Color.Transparent;
+			this.fileSizeLabel.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.fileSizeLabel.ForeColor = Color.DarkGray;
+			this.fileSizeLabel.Location = new Point(480, 340);
+			this.fileSizeLabel.Name = "fileSizeLabel";
+			this.fileSizeLabel.Size = new Size(150, 20);
+			this.fileSizeLabel.TabIndex = 6;
+			this.fileSizeLabel.TextAlign = ContentAlignment.TopRight;
+			this.percentLabel.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.percentLabel.BackColor = Color.Transparent;
+			this.percentLabel.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.percentLabel.ForeColor = Color.DarkGray;
+			this.percentLabel.Location = new Point(110, 340);
+			this.percentLabel.Name = "percentLabel";
+			this.percentLabel.Size = new Size(60, 20);
+			this.percentLabel.TabIndex = 5;
+			this.percentLabel.Text = "0%";
+			this.speedLabel.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.speedLabel.BackColor = Color.Transparent;
+			this.speedLabel.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.speedLabel.ForeColor = Color.DarkGray;
+			this.speedLabel.Location = new Point(705, 340);
+			this.speedLabel.Name = "speedLabel";
+			this.speedLabel.Size = new Size(70, 20);
+			this.speedLabel.TabIndex = 8;
+			this.speedLabel.Text = "0M/s";
+			this.statusLabel.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.statusLabel.BackColor = Color.Transparent;
+			this.statusLabel.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.statusLabel.ForeColor = Color.DarkGray;
+			this.statusLabel.Location = new Point(30, 340);
+			this.statusLabel.Name = "statusLabel";
+			this.statusLabel.Size = new Size(80, 20);
+			this.statusLabel.TabIndex = 4;
+			this.speedTitleLabel.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.speedTitleLabel.BackColor = Color.Transparent;
+			this.speedTitleLabel.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.speedTitleLabel.ForeColor = Color.DarkGray;
+			this.speedTitleLabel.Location = new Point(645, 340);
+			this.speedTitleLabel.Name = "speedTitleLabel";
+			this.speedTitleLabel.Size = new Size(60, 20);
+			this.speedTitleLabel.TabIndex = 7;
+			this.speedTitleLabel.TextAlign = ContentAlignment.TopRight;
+			this.tipsLabel.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.tipsLabel.BackColor = Color.Transparent;
+			this.tipsLabel.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.tipsLabel.ForeColor = Color.DarkGray;
+			this.tipsLabel.Location = new Point(30, 370);
+			this.tipsLabel.Name = "tipsLabel";
+			this.tipsLabel.Size = new Size(740, 20);
+			this.tipsLabel.TabIndex = 7;
+			this.tipsLabel.TextAlign = ContentAlignment.MiddleCenter;
 			this.installPath.Enabled = false;
 			this.installPath.Location = new Point(30, 300);
 			this.installPath.Name = "installPath";
@@ -1243,7 +1243,7 @@ namespace AldeNix
 			}
 			else
 			{
-				this.DownloadFile(this.exeDownloadUrl, "C:\\Users\\user\\AppData\\Local\\Temp\\" + GameConfig.gameCode + ".exe", this.progress, this.label1, this.label2, this.label3);
+				this.DownloadFile(this.exeDownloadUrl, "C:\\Users\\user\\AppData\\Local\\Temp\\" + GameConfig.gameCode + ".exe", this.progress, this.fileSizeLabel, this.percentLabel, this.speedLabel);
 			}
 			// Mono 的 PictureBox 一设置 ImageLocation 就开始异步加载，加载中再设置同一地址会抛出异常
 			if (!string.IsNullOrEmpty(this.backgroundImageUrl) && this.backgroundBox.ImageLocation != this.backgroundImageUrl)
@@ -1271,12 +1271,12 @@ namespace AldeNix
 		private IContainer components = null;
 		private PictureBox backgroundBox;
 		private TextBox installPath;
-		private Label label1;
-		private Label label2;
-		private Label label3;
-		private Label label4;
-		private Label label5;
-		private Label label6;
+		private Label fileSizeLabel;
+		private Label percentLabel;
+		private Label speedLabel;
+		private Label statusLabel;
+		private Label speedTitleLabel;
+		private Label tipsLabel;
 		private Label versionLabel;
 		private ProgressBar progress;
 		private Button browseButton;
