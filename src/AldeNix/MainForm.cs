@@ -62,11 +62,11 @@ namespace AldeNix
 			FreeConsole();
 		}
 
-		private void Form1_Load(object sender, EventArgs e)
+		private void MainForm_Load(object sender, EventArgs e)
 		{
 		}
 
-		private void Form1_Closing(object sender, CancelEventArgs e)
+		private void MainForm_Closing(object sender, CancelEventArgs e)
 		{
 			// 移除语言变化事件订阅
 			GameConfig.LanguageChanged -= OnLanguageChanged;
@@ -1226,8 +1226,8 @@ namespace AldeNix
 			base.MaximizeBox = false;
 			base.Name = "MainForm";
 			base.StartPosition = FormStartPosition.CenterScreen;
-			base.FormClosing += this.Form1_Closing;
-			base.Load += this.Form1_Load;
+			base.FormClosing += this.MainForm_Closing;
+			base.Load += this.MainForm_Load;
 			((ISupportInitialize)this.backgroundBox).EndInit();
 			this.backgroundBox.ResumeLayout(false);
 			this.backgroundBox.PerformLayout();
