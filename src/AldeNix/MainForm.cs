@@ -83,17 +83,17 @@ namespace AldeNix
 			this.tempDirectory = this.appDirectory;
 			if (this.folderBrowserDialog.ShowDialog() == DialogResult.OK)
 			{
-				string text = this.folderBrowserDialog.SelectedPath;
-				string text2 = Path.GetFileName(text);
-				if (text2 == null || !text2.Equals(GameConfig.company + GameConfig.gameCode))
+				string selectedPath = this.folderBrowserDialog.SelectedPath;
+				string folderName = Path.GetFileName(selectedPath);
+				if (folderName == null || !folderName.Equals(GameConfig.company + GameConfig.gameCode))
 				{
-					text = text + "\\" + GameConfig.company + GameConfig.gameCode;
+					selectedPath = selectedPath + "\\" + GameConfig.company + GameConfig.gameCode;
 				}
-				if (!this.ValidateInstallPath(text))
+				if (!this.ValidateInstallPath(selectedPath))
 				{
 					return;
 				}
-				this.appDirectory = text;
+				this.appDirectory = selectedPath;
 				this.tempDirectory = this.appDirectory;
 				this.installPath.Text = this.appDirectory;
 			}
@@ -101,7 +101,7 @@ namespace AldeNix
 
 		private bool ValidateInstallPath(string path)
 		{
-			char[] array = new char[]
+			char[] invalidChars = new char[]
 			{
 				'+', '%', '#', '@', '!', '`', '~', '$', '^', '=',
 				'{', '}', '[', ']', '|', ';', '\'', '"', '<', '>', ','
@@ -111,7 +111,7 @@ namespace AldeNix
 				MessageBox.Show(Localization.Text("path_invalid"), Localization.Text("path_error_title"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return false;
 			}
-			foreach (char c in array)
+			foreach (char c in invalidChars)
 			{
 				if (path.Contains(c.ToString()))
 				{
@@ -125,15 +125,15 @@ namespace AldeNix
 		private void startDownloadButton_Click(object sender, EventArgs e)
 		{
 			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-			string text = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
+			string dataDirectory = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
 			// 版本号文件在下面删除的目录中，先读出
-			string a = this.ReadGameVersion();
-			if (Directory.Exists(text))
+			string cachedVersion = this.ReadGameVersion();
+			if (Directory.Exists(dataDirectory))
 			{
-				Directory.Delete(text, true);
+				Directory.Delete(dataDirectory, true);
 			}
-			Directory.CreateDirectory(text);
-			FileStream fileStream = new FileStream(text + "\\" + GameConfig.company + GameConfig.gameCode + "Path.txt", FileMode.Create, FileAccess.Write);
+			Directory.CreateDirectory(dataDirectory);
+			FileStream fileStream = new FileStream(dataDirectory + "\\" + GameConfig.company + GameConfig.gameCode + "Path.txt", FileMode.Create, FileAccess.Write);
 			StreamWriter streamWriter = new StreamWriter(fileStream);
 			streamWriter.Write(this.appDirectory);
 			streamWriter.Flush();
@@ -153,7 +153,7 @@ namespace AldeNix
 			{
 				Directory.CreateDirectory(this.appDirectory);
 			}
-			if (!a.Equals(this.gameVersion) && !a.Equals(""))
+			if (!cachedVersion.Equals(this.gameVersion) && !cachedVersion.Equals(""))
 			{
 				MessageBox.Show(Localization.Text("sure_kill_game"));
 			}
@@ -194,82 +194,82 @@ namespace AldeNix
 
 		public void RequestConfig(bool redownload)
 		{
-			string text = "zh-TW";
+			string languageCode = "zh-TW";
 			switch (GameConfig.language)
 			{
 				case Language.CN:
-					text = "zh-CN";
+					languageCode = "zh-CN";
 					break;
 				case Language.KR:
-					text = "ko-KR";
+					languageCode = "ko-KR";
 					break;
 				case Language.EN:
-					text = "en-US";
+					languageCode = "en-US";
 					break;
 			}
-			string text2 = "";
+			string keyName = "";
 			switch (GameConfig.pcchannel)
 			{
 				case InstallChannel.pc:
-					text2 = "pcInstaller";
+					keyName = "pcInstaller";
 					break;
 				case InstallChannel.googlepc:
-					text2 = "GooglePCInstaller";
+					keyName = "GooglePCInstaller";
 					break;
 			}
-			string text3 = "getAppInfo?keyNames=" + text2 + "&gameCode=" + GameConfig.gameCode;
+			string url = "getAppInfo?keyNames=" + keyName + "&gameCode=" + GameConfig.gameCode;
 			switch (GameConfig.region)
 			{
 				case InstallRegion.tw:
-					text3 = string.Concat(new string[]
+					url = string.Concat(new string[]
 					{
 						"https://config-tw.example/",
-						text3,
+						url,
 						"&language=",
-						text
+						languageCode
 					});
 					break;
 				case InstallRegion.ae:
-					text3 = string.Concat(new string[]
+					url = string.Concat(new string[]
 					{
 						"https://config-ae.example/",
-						text3,
+						url,
 						"&language=",
-						text
+						languageCode
 					});
 					break;
 				case InstallRegion.kr:
-					text3 = string.Concat(new string[]
+					url = string.Concat(new string[]
 					{
 						"https://config-kr.example/",
-						text3,
+						url,
 						"&language=",
-						text
+						languageCode
 					});
 					break;
 				case InstallRegion.cn:
-					text3 = string.Concat(new string[]
+					url = string.Concat(new string[]
 					{
 						"https://config-cn.example/",
-						text3,
+						url,
 						"&language=",
-						text
+						languageCode
 					});
 					break;
 				case InstallRegion.gl:
-					text3 = "https://config-gl.example/" + text3 + "&language=en-US";
+					url = "https://config-gl.example/" + url + "&language=en-US";
 					break;
 			}
 			// 设置了配置服务器地址时，用它代替区域的地址
 			string configBaseUrl = ZalviNo.Properties.Settings.Default.ConfigBaseUrl;
 			if (!string.IsNullOrEmpty(configBaseUrl))
 			{
-				text3 = configBaseUrl + text3.Substring(text3.IndexOf("getAppInfo"));
+				url = configBaseUrl + url.Substring(url.IndexOf("getAppInfo"));
 			}
 			ServicePointManager.SecurityProtocol = (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
 			try
 			{
-				HttpWebRequest httpWebRequest = WebRequest.Create(text3) as HttpWebRequest;
+				HttpWebRequest httpWebRequest = WebRequest.Create(url) as HttpWebRequest;
 				httpWebRequest.Method = "GET";
 				HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
 				Stream responseStream = httpWebResponse.GetResponseStream();
@@ -277,36 +277,36 @@ namespace AldeNix
 				string json = streamReader.ReadToEnd();
 				streamReader.Close();
 				httpWebResponse.Close();
-				JObject jobject = JObject.Parse(json);
-				if (!jobject.ContainsKey("code"))
+				JObject reply = JObject.Parse(json);
+				if (!reply.ContainsKey("code"))
 				{
 					// 配置获取失败，静默退出
 				}
 				else
 				{
-					string b = jobject["code"].ToString();
-					if (b.Equals("e1000"))
+					string code = reply["code"].ToString();
+					if (code.Equals("e1000"))
 					{
-						JObject jobject2 = JObject.Parse(jobject["data"].ToString());
+						JObject data = JObject.Parse(reply["data"].ToString());
 
-						JObject jobject3 = null;
-						if (jobject2.ContainsKey("pcInstaller"))
+						JObject installerConfig = null;
+						if (data.ContainsKey("pcInstaller"))
 						{
-							jobject3 = JObject.Parse(jobject2["pcInstaller"].ToString());
+							installerConfig = JObject.Parse(data["pcInstaller"].ToString());
 						}
-						else if (jobject2.ContainsKey("GooglePCInstaller"))
+						else if (data.ContainsKey("GooglePCInstaller"))
 						{
-							jobject3 = JObject.Parse(jobject2["GooglePCInstaller"].ToString());
+							installerConfig = JObject.Parse(data["GooglePCInstaller"].ToString());
 						}
-						this.backgroundImageUrl = jobject3["backgroundImageUrl"].ToString();
+						this.backgroundImageUrl = installerConfig["backgroundImageUrl"].ToString();
 						this.backgroundBox.ImageLocation = this.backgroundImageUrl;
-						this.exeDownloadUrl = jobject3["gameZipUrl"].ToString();
-						this.gameVersion = jobject3["gameVersion"].ToString();
-						this.exeFileName = jobject3["exeFileName"].ToString();
+						this.exeDownloadUrl = installerConfig["gameZipUrl"].ToString();
+						this.gameVersion = installerConfig["gameVersion"].ToString();
+						this.exeFileName = installerConfig["exeFileName"].ToString();
 						GameConfig.SetExeFileName(this.exeFileName);
-						string a = jobject3["textColorType"].ToString();
-						bool flag = (bool)jobject3["isCustomInstallPath"];
-						if (a.Equals("light"))
+						string textColorType = installerConfig["textColorType"].ToString();
+						bool isCustomInstallPath = (bool)installerConfig["isCustomInstallPath"];
+						if (textColorType.Equals("light"))
 						{
 							this.fileSizeLabel.ForeColor = Color.LightGray;
 							this.percentLabel.ForeColor = Color.LightGray;
@@ -315,18 +315,18 @@ namespace AldeNix
 							this.speedTitleLabel.ForeColor = Color.LightGray;
 							this.tipsLabel.ForeColor = Color.LightGray;
 						}
-						if (!flag)
+						if (!isCustomInstallPath)
 						{
 							this.installPath.Hide();
 							this.browseButton.Hide();
 							this.startDownloadButton.Hide();
 							if (redownload)
 							{
-								string a2 = this.ReadGameVersion();
+								string cachedVersion = this.ReadGameVersion();
 								if (Directory.Exists(this.appDirectory))
 								{
-									string text4 = this.FindAppExe(this.appDirectory);
-									if (text4 != null && this.gameVersion.Equals(a2))
+									string appExePath = this.FindAppExe(this.appDirectory);
+									if (appExePath != null && this.gameVersion.Equals(cachedVersion))
 									{
 										this.progress.Hide();
 										this.fileSizeLabel.Hide();
@@ -340,7 +340,7 @@ namespace AldeNix
 										return;
 									}
 								}
-								if (!this.gameVersion.Equals(a2) && !a2.Equals(""))
+								if (!this.gameVersion.Equals(cachedVersion) && !cachedVersion.Equals(""))
 								{
 									MessageBox.Show(Localization.Text("sure_kill_game"));
 								}
@@ -356,7 +356,7 @@ namespace AldeNix
 							this.statusLabel.Hide();
 							this.speedTitleLabel.Hide();
 							string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-							string text5 = string.Concat(new string[]
+							string pathFile = string.Concat(new string[]
 							{
 						folderPath,
 						"\\",
@@ -367,22 +367,22 @@ namespace AldeNix
 						GameConfig.gameCode,
 						"Path.txt"
 							});
-							if (File.Exists(text5))
+							if (File.Exists(pathFile))
 							{
-								FileStream fileStream = new FileStream(text5, FileMode.Open, FileAccess.Read);
-								StreamReader streamReader2 = new StreamReader(fileStream);
-								string text6 = streamReader2.ReadToEnd();
-								streamReader2.Close();
+								FileStream fileStream = new FileStream(pathFile, FileMode.Open, FileAccess.Read);
+								StreamReader pathReader = new StreamReader(fileStream);
+								string savedPath = pathReader.ReadToEnd();
+								pathReader.Close();
 								fileStream.Close();
-								if (!text6.Equals(this.appDirectory))
+								if (!savedPath.Equals(this.appDirectory))
 								{
-									this.appDirectory = text6;
-									this.tempDirectory = text6;
+									this.appDirectory = savedPath;
+									this.tempDirectory = savedPath;
 									this.installPath.Text = this.appDirectory;
 								}
-								string text7 = this.FindAppExe(text6);
-								string a3 = this.ReadGameVersion();
-								if (text7 != null && this.gameVersion.Equals(a3))
+								string appExePath = this.FindAppExe(savedPath);
+								string cachedVersion = this.ReadGameVersion();
+								if (appExePath != null && this.gameVersion.Equals(cachedVersion))
 								{
 									this.installPath.Hide();
 									this.browseButton.Hide();
@@ -391,7 +391,7 @@ namespace AldeNix
 									this.startGameButton.Enabled = true;
 									this.startGameButton.Text = Localization.Text("start_game");
 								}
-								if (!this.gameVersion.Equals(a3))
+								if (!this.gameVersion.Equals(cachedVersion))
 								{
 									this.startDownloadButton.Text = Localization.Text("start_update");
 								}
@@ -409,35 +409,35 @@ namespace AldeNix
 
 		public void DownloadFile(string URL, string filename, ProgressBar prog, Label totalSize, Label currentPercent, Label downloadSpeed)
 		{
-			long num = 0L;
+			long existingLength = 0L;
 			FileStream fileStream;
 			if (File.Exists(filename))
 			{
 				fileStream = File.OpenWrite(filename);
-				num = fileStream.Length;
-				fileStream.Seek(num, SeekOrigin.Current);
+				existingLength = fileStream.Length;
+				fileStream.Seek(existingLength, SeekOrigin.Current);
 			}
 			else
 			{
 				fileStream = new FileStream(filename, FileMode.Create);
-				num = 0L;
+				existingLength = 0L;
 			}
 			this.downloadFileStream = fileStream;
-			float num2 = 0f;
-			long num3 = 0L;
+			float percent = 0f;
+			long downloadedBytes = 0L;
 			HttpWebResponse httpWebResponse = null;
 			try
 			{
 				RalvilorLogger.Log("开始下载文件: " + URL, "INFO");
 				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
-				if (num > 0L)
+				if (existingLength > 0L)
 				{
-					httpWebRequest.AddRange(num - 1L);
-					RalvilorLogger.Log("启用断点续传，从位置: " + num.ToString(), "INFO");
+					httpWebRequest.AddRange(existingLength - 1L);
+					RalvilorLogger.Log("启用断点续传，从位置: " + existingLength.ToString(), "INFO");
 				}
 				httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-				bool flag = this.IsAcceptRanges(httpWebResponse);
-				RalvilorLogger.Log("文件支持断点续传: " + flag, "INFO");
+				bool acceptRanges = this.IsAcceptRanges(httpWebResponse);
+				RalvilorLogger.Log("文件支持断点续传: " + acceptRanges, "INFO");
 				if (httpWebResponse.ContentLength == 1L)
 				{
 					httpWebResponse.Close();
@@ -448,48 +448,48 @@ namespace AldeNix
 				{
 					httpWebResponse.Close();
 					httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
-					httpWebRequest.AddRange(num);
+					httpWebRequest.AddRange(existingLength);
 					FileInfo fileInfo = new FileInfo(filename);
-					num3 = fileInfo.Length;
+					downloadedBytes = fileInfo.Length;
 					httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 					if (httpWebResponse.StatusCode != HttpStatusCode.PartialContent)
 					{
 						// 服务器忽略了 Range，返回的是整个文件，从头写入
 						fileStream.SetLength(0L);
-						num3 = 0L;
+						downloadedBytes = 0L;
 					}
-					long num4 = httpWebResponse.ContentLength + num3;
+					long totalBytes = httpWebResponse.ContentLength + downloadedBytes;
 					if (prog != null)
 					{
-						prog.Maximum = (int)(num4 / 1000L);
+						prog.Maximum = (int)(totalBytes / 1000L);
 					}
-					totalSize.Text = Localization.Text("file_size") + " " + ((int)(num4 / 1024L / 1024L)).ToString() + "MB";
+					totalSize.Text = Localization.Text("file_size") + " " + ((int)(totalBytes / 1024L / 1024L)).ToString() + "MB";
 					Stream responseStream = httpWebResponse.GetResponseStream();
-					byte[] array = new byte[1024];
-					int num5 = responseStream.Read(array, 0, array.Length);
-					long num6 = (long)num5;
-					TimeSpan timeSpan = new TimeSpan(DateTime.Now.Ticks);
-					int num7 = 0;
-					while (num5 > 0)
+					byte[] buffer = new byte[1024];
+					int bytesRead = responseStream.Read(buffer, 0, buffer.Length);
+					long receivedBytes = (long)bytesRead;
+					TimeSpan lastTime = new TimeSpan(DateTime.Now.Ticks);
+					int seconds = 0;
+					while (bytesRead > 0)
 					{
-						num3 = (long)num5 + num3;
+						downloadedBytes = (long)bytesRead + downloadedBytes;
 						Application.DoEvents();
-						fileStream.Write(array, 0, num5);
+						fileStream.Write(buffer, 0, bytesRead);
 						if (prog != null)
 						{
-							prog.Value = (int)(num3 / 1000L);
+							prog.Value = (int)(downloadedBytes / 1000L);
 						}
-						num5 = responseStream.Read(array, 0, array.Length);
-						num6 += (long)num5;
-						num2 = (float)((double)num3 / (double)num4) * 100f;
-						currentPercent.Text = num2.ToString("f2") + "%";
-						TimeSpan timeSpan2 = new TimeSpan(DateTime.Now.Ticks);
-						TimeSpan timeSpan3 = timeSpan2.Subtract(timeSpan).Duration();
-						if (timeSpan3.TotalSeconds >= 1.0)
+						bytesRead = responseStream.Read(buffer, 0, buffer.Length);
+						receivedBytes += (long)bytesRead;
+						percent = (float)((double)downloadedBytes / (double)totalBytes) * 100f;
+						currentPercent.Text = percent.ToString("f2") + "%";
+						TimeSpan now = new TimeSpan(DateTime.Now.Ticks);
+						TimeSpan elapsed = now.Subtract(lastTime).Duration();
+						if (elapsed.TotalSeconds >= 1.0)
 						{
-							num7++;
-							timeSpan = timeSpan2;
-							downloadSpeed.Text = ((double)(num6 / 1024.0 / 1024.0 / num7)).ToString("f2") + " M/s";
+							seconds++;
+							lastTime = now;
+							downloadSpeed.Text = ((double)(receivedBytes / 1024.0 / 1024.0 / seconds)).ToString("f2") + " M/s";
 						}
 						Application.DoEvents();
 					}
@@ -552,22 +552,22 @@ namespace AldeNix
 				}
 				
 				// 清理旧文件
-				string text = GameConfig.company + GameConfig.gameCode + ".zip";
-				string b2 = GameConfig.company + GameConfig.gameCode + "Version.txt";
-				string b3 = GameConfig.company + GameConfig.gameCode + "Path.txt";
+				string zipFileName = GameConfig.company + GameConfig.gameCode + ".zip";
+				string versionFileName = GameConfig.company + GameConfig.gameCode + "Version.txt";
+				string pathFileName = GameConfig.company + GameConfig.gameCode + "Path.txt";
 				DirectoryInfo directoryInfo = new DirectoryInfo(roamingAppDirectory);
 				foreach (FileInfo fileInfo in directoryInfo.GetFiles())
 				{
-					if (!fileInfo.Name.Equals(text) && !fileInfo.Name.Equals(b2) && !fileInfo.Name.Equals(b3))
+					if (!fileInfo.Name.Equals(zipFileName) && !fileInfo.Name.Equals(versionFileName) && !fileInfo.Name.Equals(pathFileName))
 					{
 						File.Delete(fileInfo.FullName);
 						RalvilorLogger.Log("删除旧文件: " + fileInfo.FullName, "INFO");
 					}
 				}
-				foreach (DirectoryInfo directoryInfo2 in directoryInfo.GetDirectories())
+				foreach (DirectoryInfo subDirectory in directoryInfo.GetDirectories())
 				{
-					Directory.Delete(directoryInfo2.FullName, true);
-					RalvilorLogger.Log("删除旧目录: " + directoryInfo2.FullName, "INFO");
+					Directory.Delete(subDirectory.FullName, true);
+					RalvilorLogger.Log("删除旧目录: " + subDirectory.FullName, "INFO");
 				}
 				
 				// 更新UI状态
@@ -734,13 +734,13 @@ namespace AldeNix
 			try
 			{
 				string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				string str = folderPath + "\\";
-				if (File.Exists(str + fileName + ".lnk"))
+				string desktop = folderPath + "\\";
+				if (File.Exists(desktop + fileName + ".lnk"))
 				{
-					File.Delete(str + fileName + ".lnk");
+					File.Delete(desktop + fileName + ".lnk");
 				}
 				WshShell wshShell = new WshShell();
-				IWshRuntimeLibrary.IWshShortcut wshShortcut = wshShell.CreateShortcut(str + fileName + ".lnk") as IWshRuntimeLibrary.IWshShortcut;
+				IWshRuntimeLibrary.IWshShortcut wshShortcut = wshShell.CreateShortcut(desktop + fileName + ".lnk") as IWshRuntimeLibrary.IWshShortcut;
 				wshShortcut.TargetPath = exePath;
 				wshShortcut.WorkingDirectory = Path.GetDirectoryName(exePath);
 				wshShortcut.Save();
@@ -757,12 +757,12 @@ namespace AldeNix
 			try
 			{
 				string packageName = GameConfig.packageName;
-				string text = "googleplaygames://launch/?pid=2&id=" + packageName;
+				string deeplinkUrl = "googleplaygames://launch/?pid=2&id=" + packageName;
 
-				RalvilorLogger.Log("通过 Google Play deeplink 启动游戏: " + text, "INFO");
+				RalvilorLogger.Log("通过 Google Play deeplink 启动游戏: " + deeplinkUrl, "INFO");
 
 				// 使用系统默认程序打开deeplink
-				Process.Start(text);
+				Process.Start(deeplinkUrl);
 			}
 			catch (Exception ex)
 			{
@@ -801,8 +801,8 @@ namespace AldeNix
 			try
 			{
 				string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				string str = folderPath + "\\";
-				string linkPath = str + fileName + ".lnk";
+				string desktop = folderPath + "\\";
+				string linkPath = desktop + fileName + ".lnk";
 
 				// 删除已存在的快捷方式
 				if (File.Exists(linkPath))
@@ -925,12 +925,12 @@ namespace AldeNix
 					return fileInfo.FullName;
 				}
 			}
-			foreach (DirectoryInfo directoryInfo2 in directoryInfo.GetDirectories())
+			foreach (DirectoryInfo subDirectory in directoryInfo.GetDirectories())
 			{
-				string text = this.FindAppExe(directoryInfo2.FullName);
-				if (text != null)
+				string appExePath = this.FindAppExe(subDirectory.FullName);
+				if (appExePath != null)
 				{
-					return text;
+					return appExePath;
 				}
 			}
 			return null;
@@ -940,8 +940,8 @@ namespace AldeNix
 		{
 			if (res.Headers["Accept-Ranges"] != null)
 			{
-				string text = res.Headers["Accept-Ranges"];
-				if (text == "none")
+				string value = res.Headers["Accept-Ranges"];
+				if (value == "none")
 				{
 					return false;
 				}
@@ -982,17 +982,17 @@ namespace AldeNix
 				return;
 			}
 			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-			string text = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
-			if (!Directory.Exists(text))
+			string dataDirectory = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
+			if (!Directory.Exists(dataDirectory))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(dataDirectory);
 			}
-			string text2 = text + "\\" + GameConfig.company + GameConfig.gameCode + "Version.txt";
-			if (File.Exists(text2))
+			string versionFile = dataDirectory + "\\" + GameConfig.company + GameConfig.gameCode + "Version.txt";
+			if (File.Exists(versionFile))
 			{
-				File.Delete(text2);
+				File.Delete(versionFile);
 			}
-			FileStream fileStream = new FileStream(text2, FileMode.Create, FileAccess.Write);
+			FileStream fileStream = new FileStream(versionFile, FileMode.Create, FileAccess.Write);
 			StreamWriter streamWriter = new StreamWriter(fileStream);
 			streamWriter.Write(gameVersion);
 			streamWriter.Flush();
