@@ -56,8 +56,7 @@ namespace AldeNix
 				this.languageButton.Hide();
 			}
 			this.Text = Localization.Text("page_title");
-			string installerVersion = GameConfig.installerVersion;
-			this.versionLabel.Text = "v" + installerVersion;
+			this.versionLabel.Text = "v" + GameConfig.installerVersion;
 			this.versionLabel.BringToFront();
 			FreeConsole();
 		}
@@ -124,8 +123,7 @@ namespace AldeNix
 
 		private void startDownloadButton_Click(object sender, EventArgs e)
 		{
-			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-			string dataDirectory = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
+			string dataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + GameConfig.company + GameConfig.gameCode;
 			// 版本号文件在下面删除的目录中，先读出
 			string cachedVersion = this.ReadGameVersion();
 			if (Directory.Exists(dataDirectory))
@@ -355,10 +353,9 @@ namespace AldeNix
 							this.speedLabel.Hide();
 							this.statusLabel.Hide();
 							this.speedTitleLabel.Hide();
-							string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 							string pathFile = string.Concat(new string[]
 							{
-						folderPath,
+						Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
 						"\\",
 						GameConfig.company,
 						GameConfig.gameCode,
@@ -463,16 +460,16 @@ namespace AldeNix
 					{
 						prog.Maximum = (int)(totalBytes / 1000L);
 					}
-					totalSize.Text = Localization.Text("file_size") + " " + ((int)(totalBytes / 1024L / 1024L)).ToString() + "MB";
+					totalSize.Text = Localization.Text("file_size") + " " + (totalBytes / 1024L / 1024L).ToString() + "MB";
 					Stream responseStream = httpWebResponse.GetResponseStream();
 					byte[] buffer = new byte[1024];
 					int bytesRead = responseStream.Read(buffer, 0, buffer.Length);
-					long receivedBytes = (long)bytesRead;
+					long receivedBytes = bytesRead;
 					TimeSpan lastTime = new TimeSpan(DateTime.Now.Ticks);
 					int seconds = 0;
 					while (bytesRead > 0)
 					{
-						downloadedBytes = (long)bytesRead + downloadedBytes;
+						downloadedBytes += bytesRead;
 						Application.DoEvents();
 						fileStream.Write(buffer, 0, bytesRead);
 						if (prog != null)
@@ -480,8 +477,8 @@ namespace AldeNix
 							prog.Value = (int)(downloadedBytes / 1000L);
 						}
 						bytesRead = responseStream.Read(buffer, 0, buffer.Length);
-						receivedBytes += (long)bytesRead;
-						percent = (float)((double)downloadedBytes / (double)totalBytes) * 100f;
+						receivedBytes += bytesRead;
+						percent = (float)((double)downloadedBytes / totalBytes) * 100f;
 						currentPercent.Text = percent.ToString("f2") + "%";
 						TimeSpan now = new TimeSpan(DateTime.Now.Ticks);
 						TimeSpan elapsed = now.Subtract(lastTime).Duration();
@@ -489,7 +486,7 @@ namespace AldeNix
 						{
 							seconds++;
 							lastTime = now;
-							downloadSpeed.Text = ((double)(receivedBytes / 1024.0 / 1024.0 / seconds)).ToString("f2") + " M/s";
+							downloadSpeed.Text = (receivedBytes / 1024.0 / 1024.0 / seconds).ToString("f2") + " M/s";
 						}
 						Application.DoEvents();
 					}
@@ -599,7 +596,7 @@ namespace AldeNix
 								extractedEntries++;
 								
 								// 更新进度
-								float currentPercent = ((float)extractedEntries / (float)totalEntries) * 100;
+								float currentPercent = ((float)extractedEntries / totalEntries) * 100;
 								this.Invoke(new Action(() =>
 								{
 									this.progress.Value = (int)currentPercent;
@@ -733,8 +730,7 @@ namespace AldeNix
 		{
 			try
 			{
-				string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				string desktop = folderPath + "\\";
+				string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\";
 				if (File.Exists(desktop + fileName + ".lnk"))
 				{
 					File.Delete(desktop + fileName + ".lnk");
@@ -756,8 +752,7 @@ namespace AldeNix
 		{
 			try
 			{
-				string packageName = GameConfig.packageName;
-				string deeplinkUrl = "googleplaygames://launch/?pid=2&id=" + packageName;
+				string deeplinkUrl = "googleplaygames://launch/?pid=2&id=" + GameConfig.packageName;
 
 				RalvilorLogger.Log("通过 Google Play deeplink 启动游戏: " + deeplinkUrl, "INFO");
 
@@ -800,9 +795,7 @@ namespace AldeNix
 		{
 			try
 			{
-				string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				string desktop = folderPath + "\\";
-				string linkPath = desktop + fileName + ".lnk";
+				string linkPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" + fileName + ".lnk";
 
 				// 删除已存在的快捷方式
 				if (File.Exists(linkPath))
@@ -818,8 +811,7 @@ namespace AldeNix
 				shortcut.TargetPath = Environment.GetEnvironmentVariable("ComSpec") ?? "cmd.exe";
 
 				// 使用/c参数执行单条命令后退出
-				string packageName = GameConfig.packageName;
-				string deeplinkUrl = "googleplaygames://launch/?pid=2&id=" + packageName;
+				string deeplinkUrl = "googleplaygames://launch/?pid=2&id=" + GameConfig.packageName;
 				shortcut.Arguments = "/c start \"\" \"" + deeplinkUrl + "\"";
 
 				shortcut.WorkingDirectory = Environment.CurrentDirectory;
@@ -951,10 +943,9 @@ namespace AldeNix
 
 		private string ReadGameVersion()
 		{
-			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 			string path = string.Concat(new string[]
 			{
-				folderPath,
+				Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
 				"\\",
 				GameConfig.company,
 				GameConfig.gameCode,
@@ -981,8 +972,7 @@ namespace AldeNix
 			{
 				return;
 			}
-			string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-			string dataDirectory = folderPath + "\\" + GameConfig.company + GameConfig.gameCode;
+			string dataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + GameConfig.company + GameConfig.gameCode;
 			if (!Directory.Exists(dataDirectory))
 			{
 				Directory.CreateDirectory(dataDirectory);
