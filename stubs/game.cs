@@ -7,9 +7,11 @@ class Game
 {
     static void Main(string[] args)
     {
-        // Written whole under another name first, so args.txt is never seen empty or half written.
+        // Written whole under another name first, so args.txt is never seen empty or half written;
+        // the last start's args.txt goes first, as File.Move does not overwrite.
         string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "args.txt");
         File.WriteAllText(path + ".tmp", string.Join(" ", args));
+        File.Delete(path);
         File.Move(path + ".tmp", path);
     }
 }
